@@ -1,0 +1,12 @@
+namespace Lanrinex.Models
+{
+    /// <summary>
+    /// State of a company account; the order sets the underlying values.
+    /// </summary>
+    public enum CompanyStatus
+    {
+        Active,
+        Inactive,
+        Expired
+    }
+}

@@ -1,0 +1,11 @@
+namespace Lanrinex.Models
+{
+    /// <summary>
+    /// Inactive comes first, so it is the default value.
+    /// </summary>
+    public enum ProjectLabelStatus
+    {
+        Inactive,
+        Active
+    }
+}

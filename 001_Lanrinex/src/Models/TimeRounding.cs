@@ -1,0 +1,12 @@
+namespace Lanrinex.Models
+{
+    /// <summary>
+    /// Rounding mode applied to logged time.
+    /// </summary>
+    public enum TimeRounding
+    {
+        None,
+        ToNearest,
+        UpToNearest
+    }
+}

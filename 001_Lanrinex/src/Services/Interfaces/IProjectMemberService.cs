@@ -1,0 +1,15 @@
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using Lanrinex.Models;
+using Lanrinex.Support;
+
+namespace Lanrinex.Services.Interfaces
+{
+    /// <summary>
+    /// The parameter is a card id, even though the members belong to a project.
+    /// </summary>
+    public interface IProjectMemberService
+    {
+        Task<LanrinexResponse<List<ProjectMember>>> GetProjectMembers(int cardId);
+    }
+}

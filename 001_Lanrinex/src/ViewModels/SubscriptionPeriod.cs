@@ -1,0 +1,8 @@
+namespace Lanrinex.ViewModels
+{
+    public enum SubscriptionPeriod
+    {
+        OneMonth = 0,
+        OneYear = 3,
+    }
+}
