@@ -1,6 +1,4 @@
 using Newtonsoft.Json;
-using Lanrinex.Helpers;
-using Lanrinex.Helpers.PathService;
 using System;
 
 namespace Lanrinex.Models

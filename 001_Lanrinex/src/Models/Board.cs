@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Newtonsoft.Json;
 using Tordezo.LanriNex.Support;
-using Lanrinex.Helpers;
 
 namespace Lanrinex.Models
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Newtonsoft.Json;
 using Lanrinex.Resources;
 using Lanrinex.ViewModels;
-using Lanrinex.Helpers;
 
 namespace Lanrinex.Models
 {

@@ -7,6 +7,7 @@ namespace Lanrinex.Models
     {
         Active,
         Inactive,
-        Expired
+        Expired,
+        Operative = Active
     }
 }

@@ -6,6 +6,7 @@ namespace Lanrinex.Models
     public enum TimeFormat
     {
         ISO,
-        AmPm
+        AmPm,
+        TwentyFourHours = ISO
     }
 }

@@ -66,7 +66,8 @@ namespace Lanrinex.Models
         public enum WorkspaceViewType
         {
             Date,
-            Project
+            Project,
+            Sprint
         }
 
         /// <summary>

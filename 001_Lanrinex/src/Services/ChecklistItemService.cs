@@ -4,7 +4,6 @@ using Lanrinex.Services.Interfaces;
 using Lanrinex.Support;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Lanrinex.ViewModels.ChecklistItems;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;

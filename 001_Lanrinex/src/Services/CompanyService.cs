@@ -9,7 +9,6 @@ using Newtonsoft.Json.Linq;
 using Lanrinex.Resources;
 using Lanrinex.Services.Interfaces;
 using Lanrinex.Support;
-using static Lanrinex.Support.LanrinexConstants;
 
 namespace Lanrinex.Services
 {

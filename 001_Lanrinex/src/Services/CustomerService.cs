@@ -9,7 +9,6 @@ using Lanrinex.Support;
 using System.Collections.Generic;
 using System.Net.Http;
 
-using static Lanrinex.Support.LanrinexConstants;
 
 namespace Lanrinex.Services
 {

@@ -8,7 +8,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
-using static Lanrinex.Support.LanrinexConstants;
 
 namespace Lanrinex.Services
 {

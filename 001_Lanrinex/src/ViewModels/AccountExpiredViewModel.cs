@@ -1,5 +1,4 @@
 using System;
-using Lanrinex.Validators;
 using Lanrinex.Resources;
 using System.Threading.Tasks;
 using Syncfusion.XForms.Chat;

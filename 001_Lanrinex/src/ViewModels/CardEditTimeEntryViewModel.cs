@@ -1,14 +1,12 @@
 using Lanrinex.DataTransferObjects;
 using Lanrinex.Mappers;
 using Lanrinex.Models;
-using Lanrinex.Models.Cards;
 using Lanrinex.Services;
 using Lanrinex.Services.Interfaces;
 using Lanrinex.Support;
 using Lanrinex.ViewModels.CustomValidationAttributes;
 using Lanrinex.ViewModels.Cards;
 using Lanrinex.ViewModels.Lookups;
-using Lanrinex.Views.Cards;
 using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;

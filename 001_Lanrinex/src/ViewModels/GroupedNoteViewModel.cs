@@ -1,4 +1,3 @@
-using Lanrinex.Models.Cards;
 using Lanrinex.ViewModels.Cards;
 using System;
 using System.Collections.ObjectModel;

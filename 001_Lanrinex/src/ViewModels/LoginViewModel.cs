@@ -105,6 +105,15 @@ namespace Lanrinex.ViewModels
             get { return !PasswordHidden; }
         }
 
+        /// <summary>
+        /// Only the password is validated on this page (by its entry's validation behaviour), so
+        /// any kept error is the password's.
+        /// </summary>
+        public bool PasswordHasError
+        {
+            get { return !CanBeSubmitted; }
+        }
+
         public bool IsConnected
         {
             get { return _isConnected; }
@@ -364,6 +373,7 @@ namespace Lanrinex.ViewModels
             // After validation, CanBeSubmitted is raised so the Login button's state follows.
             base.ValidateProperty(value, propertyName);
             OnPropertyChanged(nameof(CanBeSubmitted));
+            OnPropertyChanged(nameof(PasswordHasError));
         }
 
         /// <summary>

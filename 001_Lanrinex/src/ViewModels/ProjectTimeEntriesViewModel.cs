@@ -8,7 +8,6 @@ using Lanrinex.Resources;
 using Lanrinex.Services;
 using Lanrinex.Services.Interfaces;
 using Lanrinex.Support;
-using Refractored.XamForms.PullToRefresh;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 

@@ -12,7 +12,6 @@ using Lanrinex.ViewModels.CustomValidationAttributes;
 using Lanrinex.ViewModels.Lookups;
 using Lanrinex.Resources;
 using Lanrinex.Support;
-using Lanrinex.Support.Extensions;
 using Xamarin.Forms;
 
 namespace Lanrinex.ViewModels

@@ -1,5 +1,6 @@
 using Lanrinex.DataTransferObjects;
 using Lanrinex.Models;
+using Lanrinex.Services;
 using Lanrinex.Services.Interfaces;
 using Lanrinex.Support;
 using Lanrinex.Views.Popups;
@@ -8,6 +9,7 @@ using System;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using static Lanrinex.Views.TimerTabbedPage;
+using SelectionChangedEventArgs = Syncfusion.XForms.TabView.SelectionChangedEventArgs;
 
 namespace Lanrinex.ViewModels
 {

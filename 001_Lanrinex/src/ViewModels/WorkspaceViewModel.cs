@@ -6,7 +6,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Lanrinex.Mappers;
 using Lanrinex.Models;
-using Lanrinex.Models.Requests;
 using Lanrinex.Resources;
 using Lanrinex.Services;
 using Lanrinex.Services.Interfaces;

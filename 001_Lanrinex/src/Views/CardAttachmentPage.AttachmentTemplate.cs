@@ -99,7 +99,7 @@ namespace Lanrinex.Views
                 HorizontalOptions = LayoutOptions.CenterAndExpand,
                 StyleClass = new List<string> { "nc-label" },
                 FontSize = 30,
-                FontFamily = (string)LookupResource("MaterialFontFamily"),
+                FontFamily = (OnPlatform<string>)LookupResource("MaterialFontFamily"),
                 Text = "\uE226"
             };
             fileIcon.SetBinding(VisualElement.IsVisibleProperty, new Binding("IsNotImageType"));
@@ -206,7 +206,7 @@ namespace Lanrinex.Views
             {
                 Source = new FontImageSource
                 {
-                    FontFamily = (string)LookupResource("MaterialFontFamily"),
+                    FontFamily = (OnPlatform<string>)LookupResource("MaterialFontFamily"),
                     Glyph = glyph
                 }
             };

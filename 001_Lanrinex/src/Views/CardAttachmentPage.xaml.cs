@@ -15,6 +15,8 @@ namespace Lanrinex.Views
         public CardAttachmentPage()
         {
             InitializeComponent();
+            // The rows come from the code-built swipe template, whose swipe handlers are below.
+            ColAttachments.ItemTemplate = CreateAttachmentTemplate();
             IContainer container = App.GetContainer();
 
             BindingContext = new CardAttachmentViewModel(container.Resolve<IAttachmentService>(),

@@ -6,11 +6,6 @@ namespace Lanrinex.Views
     using Xamarin.Forms.Xaml;
     using Lanrinex.Support;
     using Autofac;
-    using Lanrinex.Localization;
-    using Lanrinex.Core;
-    using Lanrinex.Messages;
-    using Lanrinex.Extensions;
-    using Lanrinex.Settings;
     using ImageCircle.Forms.Plugin.Abstractions;
 
     public partial class CardInformationPage : ContentView

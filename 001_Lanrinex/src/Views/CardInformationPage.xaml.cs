@@ -1,19 +1,10 @@
 namespace Lanrinex.Views
 {
     using Autofac;
-    using Lanrinex.Constants;
-    using Lanrinex.Models.Cards;
     using Lanrinex.Services.Interfaces;
-    using Lanrinex.ViewModels.Base;
     using Lanrinex.ViewModels.Cards;
-    using Lanrinex.ViewModels.Cards.DynamicFields;
-    using Rg.Plugins.Popup.Contracts;
-    using Rg.Plugins.Popup.Services;
-    using Syncfusion.SfRichTextEditor.XForms;
-    using Syncfusion.SfRichTextEditor.XForms.RichTextEditorCommand;
     using Xamarin.Forms;
     using Xamarin.Forms.Xaml;
-    using static Lanrinex.Constants.Constants;
 
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class CardInformationPage : ContentView
@@ -27,6 +18,9 @@ namespace Lanrinex.Views
             // InitializeComponent runs before BindingContext is set, so the XAML-declared elements
             // already exist when the bindings attach to the new view model.
             InitializeComponent();
+            // Member and label rows come from the code-built templates of CardInformationPage.2.
+            BindableLayout.SetItemTemplate(MembersLayout, CreateMemberTemplate());
+            BindableLayout.SetItemTemplate(LabelsLayout, CreateLabelTemplate());
 
             // Services come from the app container rather than constructor parameters, so XAML can
             // create this view with no arguments.

@@ -7,10 +7,9 @@ using Xamarin.Forms.Xaml;
 
 namespace Lanrinex.Views
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class CardWorkPage : ContentView
 	{
-		private void InitializeComponent()
+		private void InitializeContent()
 		{
 			CardWork = this;
 			Resources = new ResourceDictionary();
@@ -53,13 +52,7 @@ namespace Lanrinex.Views
 
 			var subtasksList = new StackLayout { Spacing = 0, Margin = new Thickness(0, 20, 0, 0) };
 			subtasksList.SetBinding(BindableLayout.ItemsSourceProperty, "Subtasks");
-			var subtaskTemplate = new DataTemplate();
-			var subtaskTemplateLoader = new ac
-			{
-				parentValues = new object[] { subtaskTemplate, subtasksList, subtasksBody, subtasksSection, contentLayout, scrollView, pageLayout, rootLayout, this },
-				root = this
-			};
-			((Xamarin.Forms.Internals.IDataTemplate)subtaskTemplate).LoadTemplate = subtaskTemplateLoader.LoadDataTemplate;
+			var subtaskTemplate = LoadDataTemplate();
 			BindableLayout.SetItemTemplate(subtasksList, subtaskTemplate);
 			subtasksBody.Children.Add(subtasksList);
 
@@ -105,13 +98,7 @@ namespace Lanrinex.Views
 
 			var checklistsList = new StackLayout { Spacing = 0, Margin = new Thickness(0, 20, 0, 0) };
 			checklistsList.SetBinding(BindableLayout.ItemsSourceProperty, "Checklists");
-			var checklistTemplate = new DataTemplate();
-			var checklistTemplateLoader = new ad
-			{
-				parentValues = new object[] { checklistTemplate, checklistsList, checklistsBody, checklistsSection, contentLayout, scrollView, pageLayout, rootLayout, this },
-				root = this
-			};
-			((Xamarin.Forms.Internals.IDataTemplate)checklistTemplate).LoadTemplate = checklistTemplateLoader.LoadDataTemplate;
+			var checklistTemplate = CreateChecklistTemplate();
 			BindableLayout.SetItemTemplate(checklistsList, checklistTemplate);
 			checklistsBody.Children.Add(checklistsList);
 
@@ -141,7 +128,7 @@ namespace Lanrinex.Views
 			{
 				StyleClass = new List<string> { "nc-label" },
 				FontSize = 22,
-				FontFamily = (string)GetApplicationResource("MaterialFontFamily"),
+				FontFamily = (OnPlatform<string>)GetApplicationResource("MaterialFontFamily"),
 				Text = glyph,
 				Margin = new Thickness(10, 3, 0, 0),
 				VerticalOptions = LayoutOptions.Center

@@ -5,7 +5,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Lanrinex.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class CardWorkPage : ContentView
     {
         /// <summary>
@@ -123,7 +122,7 @@ namespace Lanrinex.Views
                     StyleClass = new List<string> { "nc-label" },
                     FontSize = 33,
                     Margin = new Thickness(0, -3, 0, 0),
-                    FontFamily = (string)Application.Current.Resources["MaterialFontFamily"],
+                    FontFamily = (OnPlatform<string>)Application.Current.Resources["MaterialFontFamily"],
                     Text = "\uE853",
                     MinimumWidthRequest = 50
                 };

@@ -6,7 +6,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Lanrinex.Views
 {
-    [XamlCompilation (XamlCompilationOptions.Compile)]
     public partial class CardWorkPage : ContentView
     {
         private DataTemplate CreateChecklistTemplate ()

@@ -1,5 +1,4 @@
 using Autofac;
-using Lanrinex.Model.Boards;
 using Lanrinex.Services.Interfaces;
 using Lanrinex.ViewModels.Lookups;
 using Rg.Plugins.Popup.Pages;

@@ -8,6 +8,8 @@ using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 using Xamarin.Forms.Xaml;
 using NavigationPage = Xamarin.Forms.NavigationPage;
+using MasterDetailPage = Xamarin.Forms.MasterDetailPage;
+using Application = Xamarin.Forms.Application;
 
 namespace Lanrinex.Views
 {

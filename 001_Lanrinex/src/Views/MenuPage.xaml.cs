@@ -3,6 +3,7 @@ using Lanrinex.Support;
 using Lanrinex.ViewModels;
 using System;
 using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
 using Lanrinex.Services.Interfaces;
 
 namespace Lanrinex.Views {

@@ -3,7 +3,6 @@ using Lanrinex.DataTransferObjects;
 using Lanrinex.Services;
 using Lanrinex.Services.Interfaces;
 using Lanrinex.ViewModels;
-using Lanrinex.ViewModels.Base;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

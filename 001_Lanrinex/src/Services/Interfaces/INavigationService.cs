@@ -17,7 +17,7 @@ namespace Lanrinex.Services.Interfaces
         /// </summary>
         /// <param name="navigationPage">The navigation page.</param>
         /// <param name="stackPage">if set to <c>true</c> [stack page].</param>
-        Task NavigateToPage(TargetPage navigationPage, bool stackPage);
+        Task NavigateToPage(TargetPage navigationPage, bool stackPage = true);
 
         /// <summary>
         /// Navigates to page.

@@ -20,7 +20,7 @@ namespace Lanrinex.Services.Interfaces
         /// </summary>
         Task<LanrinexResponse<Project>> GetProjectWithBoardDetails(int id, int projectBoardId);
 
-        Task<LanrinexResponse<List<Project>>> GetProjectsByMember(int memberId, int page, string filterText);
+        Task<LanrinexResponse<List<Project>>> GetProjectsByMember(int memberId, int page, string filterText = null);
 
         Task<LanrinexResponse<bool>> Delete(int id);
 

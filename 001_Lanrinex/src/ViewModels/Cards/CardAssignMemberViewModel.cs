@@ -6,7 +6,6 @@ using Lanrinex.Support;
 using Lanrinex.Mappers;
 using Lanrinex.ViewModels.Lookups;
 using Lanrinex.Services.Interfaces;
-using Lanrinex.ViewModels.Projects;
 using Lanrinex.Models;
 
 namespace Lanrinex.ViewModels.Cards

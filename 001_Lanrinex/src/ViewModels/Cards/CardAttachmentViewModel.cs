@@ -1,13 +1,12 @@
 using Lanrinex.Models;
+using Microsoft.AspNet.SignalR.Client;
 using Lanrinex.Resources;
 using Lanrinex.Services;
 using Lanrinex.Services.Interfaces;
 using Lanrinex.Support;
-using Lanrinex.Views.Cards;
 using Plugin.FilePicker;
 using Plugin.Media;
 using Plugin.Media.Abstractions;
-using Refractored.XamForms.PullToRefresh;
 using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;

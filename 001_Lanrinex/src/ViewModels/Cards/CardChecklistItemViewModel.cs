@@ -2,7 +2,6 @@ using Lanrinex.Models;
 using Lanrinex.Resources;
 using Lanrinex.Services.Interfaces;
 using Lanrinex.Support;
-using Lanrinex.Views.Cards;
 using Plugin.Multilingual;
 
 namespace Lanrinex.ViewModels.Cards

@@ -4,7 +4,6 @@ using Xamarin.Forms;
 using Lanrinex.Mappers;
 using Lanrinex.Services.Interfaces;
 using Lanrinex.Resources;
-using Lanrinex.Views.Projects;
 
 namespace Lanrinex.ViewModels.Cards
 {

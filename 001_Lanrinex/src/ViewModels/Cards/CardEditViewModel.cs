@@ -15,6 +15,7 @@ using Plugin.Media;
 using Plugin.Media.Abstractions;
 using Syncfusion.XForms.TabView;
 using Xamarin.Forms;
+using SelectionChangedEventArgs = Syncfusion.XForms.TabView.SelectionChangedEventArgs;
 
 namespace Lanrinex.ViewModels.Cards
 {
