@@ -34,7 +34,7 @@ namespace Lanrinex.Services
                 try
                 {
                 var request = new HttpRequestMessage(
-                                HttpMethod.Post, "https://apps.example/webapi/Token");
+                                HttpMethod.Post, LanrinexConfiguration.API_URL + "Token");
 
                 request.Content = new FormUrlEncodedContent(form);
 
@@ -91,7 +91,7 @@ namespace Lanrinex.Services
                 try
                 {
                 var request = new HttpRequestMessage(
-                                HttpMethod.Post, "https://apps.example/webapi/Token");
+                                HttpMethod.Post, LanrinexConfiguration.API_URL + "Token");
 
                 request.Content = new FormUrlEncodedContent(form);
 

@@ -3,8 +3,8 @@ namespace Lanrinex.Support
     public static class LanrinexConfiguration
     {
 
-        public const string API_URL = "https://apps.lanrinex.example/webapi/";
-        public const string SIGNALR_URL = "https://apps.lanrinex.example/signalR/";
+        public static string API_URL = "https://apps.lanrinex.example/webapi/";
+        public static string SIGNALR_URL = "https://apps.lanrinex.example/signalR/";
 
         public const string MOBILE_API_KEY = "<MOBILE_API_KEY>";
 

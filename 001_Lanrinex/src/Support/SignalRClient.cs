@@ -48,7 +48,7 @@ namespace Lanrinex.Support
         /// <summary>
         /// The endpoint uri.
         /// </summary>
-        private static string _endpointUri = "https://realtime.example/signalR/";
+        private static string _endpointUri => LanrinexConfiguration.SIGNALR_URL;
         /// <summary>
         /// Proxies for the current connection, rebuilt by Connect for each new connection.
         /// </summary>

@@ -61,7 +61,7 @@ namespace Lanrinex.Support
                     client.DefaultRequestHeaders.Accept.Add(
                         new MediaTypeWithQualityHeaderValue("application/json"));
 
-                    var request = new HttpRequestMessage(httpMethod, "https://apps.example/webapi/" + action)
+                    var request = new HttpRequestMessage(httpMethod, LanrinexConfiguration.API_URL + action)
                     {
                         Headers =
                         {
