@@ -92,6 +92,14 @@ namespace Lanrinex.Host
         public static App Start()
         {
             var app = new App();
+            // The phone's renderer enables each main page it shows; until then a page keeps its alerts and action sheets pending.
+            app.PropertyChanged += (sender, e) =>
+            {
+                if (e.PropertyName == nameof(Application.MainPage) && app.MainPage != null)
+                {
+                    app.MainPage.IsPlatformEnabled = true;
+                }
+            };
             app.SendStart();
             return app;
         }
@@ -265,9 +273,12 @@ namespace Lanrinex.Host
 
         public string RuntimePlatform => Device.Android;
 
+        /// <summary>
+        /// As the phone's looper does, the action is queued even when the main thread asks, so it runs after the caller.
+        /// </summary>
         public void BeginInvokeOnMainThread(Action action)
         {
-            if (IsInvokeRequired)
+            if (MainThread.Current != null)
             {
                 MainThread.Current.Post(_ => action(), null);
             }

@@ -64,9 +64,9 @@ public static class ProjectEndpoints
         var name = ((string)sent?["name"])?.Trim();
         if (string.IsNullOrEmpty(name))
             return Api.Error(400, "name", "The project name is required.");
-        var customerId = (int?)sent["customer_id"] is int id && id != 0 ? id : (int?)null;
-        if (customerId != null && c.Find("customers", customerId) == null)
-            return Api.Error(400, "customer_id", "The customer is not in this organization.");
+        var customerId = (int?)sent["customer_id"];
+        if (c.Find("customers", customerId) == null)
+            return Api.Error(400, "customer_id", "A customer of this organization is required.");
         project["name"] = name;
         project["description"] = sent["description"];
         project["customer_id"] = customerId;

@@ -44,8 +44,23 @@ namespace Xamarin.Essentials
 
     public static class MainThread
     {
-        public static void BeginInvokeOnMainThread(Action action) => Device.BeginInvokeOnMainThread(action);
+        /// <summary>
+        /// On the main thread the action runs at once; from another thread it is queued to the main thread.
+        /// </summary>
+        public static void BeginInvokeOnMainThread(Action action)
+        {
+            if (Device.IsInvokeRequired)
+                Device.BeginInvokeOnMainThread(action);
+            else
+                action();
+        }
 
-        public static Task InvokeOnMainThreadAsync(Action action) => Device.InvokeOnMainThreadAsync(action);
+        public static Task InvokeOnMainThreadAsync(Action action)
+        {
+            if (Device.IsInvokeRequired)
+                return Device.InvokeOnMainThreadAsync(action);
+            action();
+            return Task.CompletedTask;
+        }
     }
 }

@@ -56,7 +56,7 @@ namespace Lanrinex.ViewModels
         public int? CustomerId
         {
             get => _customerId;
-            set { SetProperty(ref _customerId, value); }
+            set { ValidateProperty(value); SetProperty(ref _customerId, value); SaveCommand.RaiseCanExecuteChanged(); }
         }
 
         public string Description

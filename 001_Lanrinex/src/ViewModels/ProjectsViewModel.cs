@@ -395,7 +395,7 @@ namespace Lanrinex.ViewModels
         {
             // A non-null project is expected, because its ID is passed as the detail page
             // parameter.
-            await _navigationService.NavigateToPage(TargetPage.ProjectDetail, true, selectedProject.ID);
+            await _navigationService.NavigateToPage(TargetPage.ProjectDetail, true, selectedProject.ID, 0);
         }
         #endregion
 
@@ -413,7 +413,7 @@ namespace Lanrinex.ViewModels
 
         async Task ExecuteAddProject()
         {
-            await _navigationService.DisplayPopup(TargetPopup.ProjectEdit, null);
+            await _navigationService.DisplayPopup(TargetPopup.ProjectEdit, null, 0);
         }
 
         #endregion
