@@ -29,6 +29,7 @@ public sealed class ApiServer : IDisposable
         BoardEndpoints.Map(_app);
         TimeEndpoints.Map(_app);
         CardDetailEndpoints.Map(_app);
+        _ = new LiveEvents(Store, SignalR.Map(_app));
         _app.StartAsync().GetAwaiter().GetResult();
         BaseAddress = _app.Urls.First().TrimEnd('/') + "/";
     }

@@ -26,6 +26,9 @@ namespace Lanrinex.Tests
             Server = ApiServer.Start();
             HostPlatform.DataFolder = Path.Combine(Path.GetTempPath(), "lanrinex-tests", Guid.NewGuid().ToString("N"));
             HostPlatform.Init(Server.BaseAddress);
+
+            // A phone starts with no live connection: the one an earlier test's app left to its server goes first.
+            Support.SignalRClient.Disconnect();
             HostPlatform.AlertAnswer = false;
             HostPlatform.ActionSheetAnswer = null;
         }

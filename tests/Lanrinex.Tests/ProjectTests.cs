@@ -23,7 +23,7 @@ namespace Lanrinex.Tests
         /// <summary>
         /// Signs in and picks Projects in the menu, then waits for the first page of projects.
         /// </summary>
-        static async Task<ProjectsViewModel> OpenProjects(AppSession session, string user = "alice")
+        static async Task<ProjectsViewModel> OpenProjects(AppSession session, string user = "alice", int count = 2)
         {
             await session.SignIn(user, user + "-pass");
             await session.WaitFor<TimerTabbedPage>();
@@ -31,7 +31,7 @@ namespace Lanrinex.Tests
             await session.Until(() => menu.MenuItems.Any(i => i.Type == MenuItemType.Projects), "the menu");
             menu.SelectMenuCommand.Execute(menu.MenuItems.Single(i => i.Type == MenuItemType.Projects));
             var projects = (ProjectsViewModel)(await session.WaitFor<ProjectsPage>()).BindingContext;
-            await session.Until(() => !projects.IsBusy && projects.Projects.Count > 0, "the projects");
+            await session.Until(() => projects.Projects.Count == count, "the projects");
             return projects;
         }
 
@@ -46,7 +46,7 @@ namespace Lanrinex.Tests
                 AddProject(session, "Project " + i);
             }
             AddProject(session, "Archived", status: 4);
-            var projects = await OpenProjects(session);
+            var projects = await OpenProjects(session, count: 20);
 
             Assert.Equal(20, projects.Projects.Count);
             Assert.Equal("Internal Tools", projects.Projects[0].Name);
@@ -56,9 +56,9 @@ namespace Lanrinex.Tests
             Assert.Equal("Globex Corporation", projects.Projects.Single(p => p.ID == 300).CustomerName);
 
             AddProject(session, "Analytics");
+            await session.Until(() => projects.Projects.FirstOrDefault()?.Name == "Analytics" && projects.Projects.Count == 20, "the list reloaded live");
             projects.RefreshProjectsCommand.Execute(null);
-            await session.Until(() => projects.Projects.FirstOrDefault()?.Name == "Analytics", "the refreshed list");
-            Assert.Equal(20, projects.Projects.Count);
+            await session.Until(() => projects.Projects.FirstOrDefault()?.Name == "Analytics" && projects.Projects.Count == 20, "the refreshed list");
         });
 
         [Fact]
@@ -80,7 +80,7 @@ namespace Lanrinex.Tests
         /// </summary>
         static async Task<ProjectDetailViewModel> OpenProject(AppSession session, string user = "alice")
         {
-            var projects = await OpenProjects(session, user);
+            var projects = await OpenProjects(session, user, user == "bob" ? 1 : 2);
             await projects.SelectProjectCommand.ExecuteAsync(projects.Projects.Single(p => p.ID == 300));
             var project = (ProjectDetailViewModel)(await session.WaitFor<ProjectTabbedPage>()).BindingContext;
             await session.Until(() => project.Name == "Website Redesign", "the project");

@@ -29,10 +29,9 @@ namespace Lanrinex.Support
         /// </summary>
         private static TimeSpan? _transportConnectionTimeout;
         /// <summary>
-        /// Calls that failed wait here and are replayed in arrival order. While this is null,
-        /// Invoke keeps nothing and no replay runs.
+        /// Calls that failed wait here and are replayed in arrival order.
         /// </summary>
-        private static Queue<FailedInvoke> _queue;
+        private static Queue<FailedInvoke> _queue = new Queue<FailedInvoke>();
 
         public enum HubName
         {
@@ -287,6 +286,8 @@ namespace Lanrinex.Support
             // The field is cleared before disposal so Connect can start a new connection at once.
             // Disposal runs on the thread pool so the caller does not block.
             _connection = null;
+            // Calls queued on this connection's proxies cannot be replayed on the next one.
+            _queue.Clear();
 
             Task.Run(() => connectionToDispose.Dispose());
         }

@@ -1,0 +1,161 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading.Tasks;
+using Lanrinex.Host;
+using Lanrinex.Models;
+using Lanrinex.Support;
+using Lanrinex.ViewModels;
+using Lanrinex.ViewModels.Cards;
+using Lanrinex.Views;
+using Newtonsoft.Json.Linq;
+using Syncfusion.XForms.TabView;
+using Xamarin.Forms;
+using Xunit;
+
+namespace Lanrinex.Tests
+{
+    /// <summary>
+    /// Live updates: alice's app has a page open while bob's app changes something through the stand-in server
+    /// with bob's own token, and the page shows it without a refresh.
+    /// </summary>
+    public class SignalRTests
+    {
+        static MenuViewModel Menu => (MenuViewModel)((MasterDetailPage)((NavigationPage)Application.Current.MainPage).CurrentPage).Master.BindingContext;
+
+        static async Task<WorkspaceViewModel> OpenWorkspace(AppSession session)
+        {
+            await session.SignIn("alice", "alice-pass");
+            await session.WaitFor<TimerTabbedPage>();
+            await session.Until(() => Menu.MenuItems.Any(), "the menu");
+            Menu.SelectMenuCommand.Execute(Menu.MenuItems.Single(item => item.Type == MenuItemType.Workspace));
+            var workspace = (WorkspaceViewModel)(await session.WaitFor<WorkspacePage>()).BindingContext;
+            await session.Until(() => Cards(workspace).Any(), "alice's cards");
+            return workspace;
+        }
+
+        static IEnumerable<WorkspaceCardViewModel> Cards(WorkspaceViewModel workspace) => workspace.GroupedWorkspaceCards.SelectMany(group => group.GroupItems);
+
+        static async Task<CardTabbedPage> OpenCard(AppSession session, int cardId)
+        {
+            var workspace = await OpenWorkspace(session);
+            await workspace.SelectWorkspaceCardCommand.ExecuteAsync(Cards(workspace).Single(card => card.ID == cardId));
+            var page = await session.WaitFor<CardTabbedPage>();
+            await session.Until(() => ((CardEditViewModel)page.BindingContext).Version > 0, "the card");
+            return page;
+        }
+
+        /// <summary>
+        /// What bob's app sends: a token for his user name and password, then the call with the organization picked.
+        /// </summary>
+        static async Task AsBob(AppSession session, HttpMethod method, string path, string json)
+        {
+            using var http = new HttpClient { BaseAddress = new Uri(session.Server.BaseAddress) };
+            var token = await http.PostAsync("Token", new FormUrlEncodedContent(new Dictionary<string, string> { ["grant_type"] = "password", ["username"] = "bob", ["password"] = "bob-pass" }));
+            var request = new HttpRequestMessage(method, path) { Content = new StringContent(json, Encoding.UTF8, "application/json") };
+            request.Headers.Authorization = new AuthenticationHeaderValue("bearer", (string)JObject.Parse(await token.Content.ReadAsStringAsync())["access_token"]);
+            request.Headers.Add("OrganizationGuid", (string)session.Server.Store.Get("organizations", 10)["guid"]);
+            Assert.Equal(HttpStatusCode.OK, (await http.SendAsync(request)).StatusCode);
+        }
+
+        static string CardAction(string action, JObject card) => LanrinexHelper.GetActionPayload("board_task_actions", action, "board_tasks", card);
+
+        [Fact]
+        public void A_priority_bob_sets_shows_on_the_open_card_page() => AppSession.Run(async session =>
+        {
+            var card = (CardEditViewModel)(await OpenCard(session, 801)).BindingContext;
+
+            await AsBob(session, HttpMethod.Put, "project_board_tasks/801", CardAction("task_action_edit_priority", new JObject { ["priority"] = 1 }));
+
+            await session.Until(() => card.FlagColor == ProjectBoardCardPriority.Low.GetColor(), "the low priority flag");
+        });
+
+        [Fact]
+        public void A_card_bob_creates_for_alice_shows_on_her_workspace() => AppSession.Run(async session =>
+        {
+            var workspace = await OpenWorkspace(session);
+
+            await AsBob(session, HttpMethod.Post, "project_board_tasks", "{\"board_tasks\":[{\"title\":\"Logo sketches\",\"board_list_id\":700}]}");
+            int id = (int)session.Server.Store["cards"].Single(card => (string)card["title"] == "Logo sketches")["id"];
+            await AsBob(session, HttpMethod.Put, $"project_board_tasks/{id}", CardAction("task_action_manage_member", new JObject { ["member_id"] = 100, ["assign"] = true }));
+
+            await session.Until(() => Cards(workspace).Any(card => card.CardTitle == "Logo sketches"), "the new card");
+        });
+
+        [Fact]
+        public void A_comment_bob_writes_shows_on_the_open_comments_tab() => AppSession.Run(async session =>
+        {
+            var page = await OpenCard(session, 801);
+            page.FindByName<SfTabView>("TabView").SelectedIndex = 3;
+            var comments = (CardNoteViewModel)AppSession.Find<CardCommentPage>(page).Single().BindingContext;
+            await session.Until(() => comments.CardId == 801 && !comments.IsBusy, "the comments");
+
+            await AsBob(session, HttpMethod.Post, "card_notes", "{\"card_notes\":[{\"project_board_task_id\":801,\"content\":\"Ready for review\",\"raw_content\":\"Ready for review\"}]}");
+
+            await session.Until(() => comments.Messages.Cast<NoteViewModel>().Any(note => note.Text == "Ready for review"), "bob's comment");
+        });
+
+        [Fact]
+        public void A_notification_for_alice_raises_her_menu_badge() => AppSession.Run(async session =>
+        {
+            await session.SignIn("alice", "alice-pass");
+            await session.WaitFor<TimerTabbedPage>();
+            int unread = session.Server.Store["notifications"].Count(n => (int)n["notification_receiver_id"] == 100 && n["read_date"].Type == JTokenType.Null && n["view_date"].Type == JTokenType.Null);
+            await session.Until(() => Menu.ActiveNotificationCount == unread, "the menu's count");
+
+            await AsBob(session, HttpMethod.Put, "project_board_tasks/800", CardAction("task_action_manage_member", new JObject { ["member_id"] = 100, ["assign"] = true }));
+
+            await session.Until(() => Menu.ActiveNotificationCount == unread + 1, "the new notification on the badge");
+        });
+
+        /// <summary>
+        /// Points the app at a loopback port where no server listens, and gives that address.
+        /// </summary>
+        static string LiveServerDown()
+        {
+            var closed = new TcpListener(IPAddress.Loopback, 0);
+            closed.Start();
+            string address = $"127.0.0.1:{((IPEndPoint)closed.LocalEndpoint).Port}";
+            closed.Stop();
+            LanrinexConfiguration.SIGNALR_URL = $"http://{address}/signalR/";
+            return address;
+        }
+
+        [Fact]
+        public void With_the_live_server_down_the_app_says_so_and_keeps_working() => AppSession.Run(async session =>
+        {
+            string address = LiveServerDown();
+            int toasts = HostToast.Messages.Count;
+            session.Start();
+
+            var workspace = await OpenWorkspace(session);
+
+            Assert.Contains(HostToast.Messages.Skip(toasts), message => message.Contains(address));
+            Assert.Contains(Cards(workspace), card => card.ID == 801);
+        }, start: false);
+
+        [Fact]
+        public void Back_from_sleep_the_app_connects_afresh_without_replaying_calls_of_the_old_connection() => AppSession.Run(async session =>
+        {
+            LiveServerDown();
+            session.Start();
+            await session.SignIn("alice", "alice-pass");
+            await session.WaitFor<TimerTabbedPage>();
+            await session.Until(() => Menu.MenuItems.Any(), "the menu");
+            LanrinexConfiguration.SIGNALR_URL = session.Server.BaseAddress + "signalR/";
+            int toasts = HostToast.Messages.Count, unread = Menu.ActiveNotificationCount;
+
+            session.App.SendSleep();
+            session.App.SendResume();
+            await AsBob(session, HttpMethod.Put, "project_board_tasks/800", CardAction("task_action_manage_member", new JObject { ["member_id"] = 100, ["assign"] = true }));
+
+            await session.Until(() => Menu.ActiveNotificationCount == unread + 1, "the new notification on the badge");
+            Assert.Empty(HostToast.Messages.Skip(toasts));
+        }, start: false);
+    }
+}
