@@ -87,21 +87,25 @@ namespace Lanrinex.Host
         public static string ActionSheetAnswer { get; set; }
 
         /// <summary>
-        /// Creates the app and sends it start, as the phone does on launch.
+        /// Creates the app, with the payload of a tapped push notification if any, and sends it start, as the phone does on launch;
+        /// then each main page it shows is shown as the page renderers do: enabled on the platform (its dialogs show) and sent Appearing.
         /// </summary>
-        public static App Start()
+        public static App Start(Lanrinex.Models.NotificationMessageData notificationData = null)
         {
-            var app = new App();
-            // The phone's renderer enables each main page it shows; until then a page keeps its alerts and action sheets pending.
-            app.PropertyChanged += (sender, e) =>
-            {
-                if (e.PropertyName == nameof(Application.MainPage) && app.MainPage != null)
-                {
-                    app.MainPage.IsPlatformEnabled = true;
-                }
-            };
+            var app = new App(notificationData);
             app.SendStart();
+            app.PropertyChanged += (sender, e) => Show(e.PropertyName == nameof(Application.MainPage) ? app.MainPage : null);
+            Show(app.MainPage);
             return app;
+        }
+
+        static void Show(Page page)
+        {
+            if (page != null)
+            {
+                page.IsPlatformEnabled = true;
+                page.SendAppearing();
+            }
         }
 
         /// <summary>
@@ -274,7 +278,7 @@ namespace Lanrinex.Host
         public string RuntimePlatform => Device.Android;
 
         /// <summary>
-        /// As the phone's looper does, the action is queued even when the main thread asks, so it runs after the caller.
+        /// Posted to the main thread's queue even from the main thread, as the phone's handler does.
         /// </summary>
         public void BeginInvokeOnMainThread(Action action)
         {
