@@ -183,7 +183,7 @@ namespace Lanrinex
                                                     if(detailMaster.CurrentPage is TimerTabbedPage)
                                                     {
                                                         MessagingCenter.Send(this, "RefreshAppTimer");
-                                                        MessagingCenter.Send(this, "RefreshTimeEntries");
+                                                        MessagingCenter.Send(this, "ReloadTimeEntries");
                                                     }
                                                     if (detailMaster.CurrentPage is WorkspacePage)
                                                     {
@@ -251,7 +251,7 @@ namespace Lanrinex
                                                 if (detailMaster.CurrentPage is TimerTabbedPage)
                                                 {
                                                     MessagingCenter.Send(this, "RefreshAppTimer");
-                                                    MessagingCenter.Send(this, "RefreshTimeEntries");
+                                                    MessagingCenter.Send(this, "ReloadTimeEntries");
                                                 }
                                                 if (detailMaster.CurrentPage is WorkspacePage)
                                                 {

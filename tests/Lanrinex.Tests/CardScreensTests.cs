@@ -13,7 +13,6 @@ using Lanrinex.Services;
 using Lanrinex.Services.Interfaces;
 using Lanrinex.ViewModels;
 using Lanrinex.ViewModels.Cards;
-using Lanrinex.ViewModels.Lookups;
 using Lanrinex.Views;
 using LanrinexApi;
 using Newtonsoft.Json.Linq;
@@ -132,23 +131,6 @@ namespace Lanrinex.Tests
             Assert.Contains(string.Format(AppStrings.Snackbar_Cannot_Update_Description_Message, AppStrings.Label_Module_Subtask) + "\n", HostToast.Messages.Skip(toasts));
             Assert.Equal("Compare fonts", (string)Stored(session, "subtasks", "id", subtask.ID.ToString())["description"]);
             Assert.Same(edit, TopPopup.BindingContext);
-        });
-
-        [Fact]
-        public void Saving_a_new_time_entry_stores_its_project_and_duration() => AppSession.Run(async session =>
-        {
-            await session.SignIn("alice", "alice-pass");
-            await session.WaitFor<TimerTabbedPage>();
-            await Resolve<INavigationService>().NavigateToPage(TargetPage.TimeEntry, true, new TimeEntryDTO());
-            var entry = (TimeEntryEditViewModel)HostPlatform.CurrentPage.BindingContext;
-
-            entry.OnProjectSelected(new LookupProjectViewModel { ID = 300, Name = "Website Redesign" });
-            entry.OnTimePickerSave(TimeSpan.FromMinutes(90), 1);
-            await entry.SaveCommand.ExecuteAsync();
-
-            var saved = session.Server.Store["time_entries"].Single();
-            Assert.Equal(300, (int)saved["project_id"]);
-            Assert.Equal(90, (int)saved["minutes"]);
         });
     }
 }

@@ -83,9 +83,7 @@ namespace Lanrinex.ViewModels
                     {
                         DisplayTimeString = timeDiff.Ticks > 0 ? new DateTime(timeDiff.Ticks).ToString("HH:mm:ss") : "00:00:00";
                         TimerTotalMinutes = timeDiff.Ticks > 0 ? timeDiff.Minutes : 0;
-                        // Timer minutes are added on top of the elapsed time itself, so the
-                        // "HH:mm" text exceeds the raw elapsed time.
-                        DisplayTotalTimeEntriesDuration = timeDiff.Ticks > 0 ? new DateTime(timeDiff.Ticks).AddMinutes(TimeEntriesTotalMinutes + TimerTotalMinutes).ToString("HH:mm") : "00:00:00";
+                        DisplayTotalTimeEntriesDuration = timeDiff.Ticks > 0 ? new DateTime(timeDiff.Ticks).AddMinutes(TimeEntriesTotalMinutes).ToString("HH:mm") : "00:00:00";
                         MessagingCenter.Send(this, "TimerTick");
                         // Returning false ends the loop, so ticking stops while the app is
                         // inactive.
