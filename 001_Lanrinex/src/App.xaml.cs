@@ -20,11 +20,9 @@ namespace Lanrinex
     public partial class App : Application
     {
         /// <summary>
-        /// The builder is static and shared by every App instance. Each construction adds the
-        /// registrations again, but the container is built only once below, so registrations made
-        /// after the first build never reach it.
+        /// Each App fills its own builder; only the first one is built into the container below.
         /// </summary>
-        private static readonly ContainerBuilder _builder = new ContainerBuilder();
+        private readonly ContainerBuilder _builder = new ContainerBuilder();
         private static IContainer _container;
         private static bool _appActive;
         /// <summary>

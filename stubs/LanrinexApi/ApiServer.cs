@@ -67,7 +67,7 @@ public sealed class ApiServer : IDisposable
                 string guid = h.Request.Headers["OrganizationGuid"];
                 var org = Store["organizations"].FirstOrDefault(o => string.Equals((string)o["guid"], guid, StringComparison.OrdinalIgnoreCase));
                 c.Member = org == null ? null : Store["members"].FirstOrDefault(m => (int)m["organization_id"] == (int)org["id"] && (int)m["user_id"] == userId);
-                if (c.Member == null && (!string.IsNullOrEmpty(guid) || !OrganizationFree.Any(p => path.StartsWithSegments(p))))
+                if (c.Member == null && !OrganizationFree.Any(p => path.StartsWithSegments(p)))
                 {
                     await Api.Error(403, "organization", "The OrganizationGuid header must name an organization of this user.").ExecuteAsync(h);
                     return;

@@ -259,7 +259,6 @@ namespace Lanrinex.ViewModels
         {
             try
             {
-                IsRefreshing = true;
                 // Appends to the list rather than replacing it, unlike InitializeCompaniesList.
                 var companies = await LoadCompanies(_nextPageToLoad);
                 foreach (var company in companies)

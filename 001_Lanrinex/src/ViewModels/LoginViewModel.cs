@@ -196,11 +196,6 @@ namespace Lanrinex.ViewModels
                         }
                         else
                             await _navigationService.NavigateToPage(TargetPage.Companies, false);
-
-                        // Runs after navigation on both branches. On the companies and expired
-                        // paths no preferences are set here, so this reads whatever preferences
-                        // are already stored.
-                        EvaluateDeviceForSystemNotifications();
                     }
                     else
                         _navigationService.DisplayMessage(companiesResponse.GetErrorMessages());
@@ -253,6 +248,7 @@ namespace Lanrinex.ViewModels
                 InitializeSignalR();
 
                 await _navigationService.NavigateToPage(TargetPage.Main, true);
+                EvaluateDeviceForSystemNotifications();
             }
             else
                 _navigationService.DisplayMessage(userCompanyPreferenceResponse.GetErrorMessages());
@@ -323,8 +319,6 @@ namespace Lanrinex.ViewModels
                         }
                         else
                             await _navigationService.NavigateToPage(TargetPage.Companies, false);
-
-                        EvaluateDeviceForSystemNotifications();
                     }
                     else
                         _navigationService.DisplayMessage(companiesResponse.GetErrorMessages());
