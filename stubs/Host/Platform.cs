@@ -354,11 +354,32 @@ namespace Lanrinex.Host
 
         public Task<Stream> GetStreamAsync(Uri uri, CancellationToken cancellationToken) => throw new NotSupportedException();
 
-        public IIsolatedStorageFile GetUserStoreForApplication() => throw new NotSupportedException();
+        public IIsolatedStorageFile GetUserStoreForApplication() => new HostStorage();
 
         public void OpenUriAction(Uri uri) => throw new NotSupportedException();
 
         public void QuitApplication() => throw new NotSupportedException();
+    }
+
+    /// <summary>
+    /// The app's own storage (image cache), a folder of the phone store.
+    /// </summary>
+    class HostStorage : IIsolatedStorageFile
+    {
+        static string Full(string path) => Path.Combine(HostPlatform.DataFolder, "store", path);
+
+        public Task CreateDirectoryAsync(string path) => Task.FromResult(Directory.CreateDirectory(Full(path)));
+
+        public Task<bool> GetDirectoryExistsAsync(string path) => Task.FromResult(Directory.Exists(Full(path)));
+
+        public Task<bool> GetFileExistsAsync(string path) => Task.FromResult(File.Exists(Full(path)));
+
+        public Task<DateTimeOffset> GetLastWriteTimeAsync(string path) => Task.FromResult(new DateTimeOffset(File.GetLastWriteTime(Full(path))));
+
+        public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access) => OpenFileAsync(path, mode, access, FileShare.Read);
+
+        public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access, FileShare share) =>
+            Task.FromResult<Stream>(new FileStream(Full(path), mode, access, share));
     }
 
     /// <summary>
