@@ -230,15 +230,17 @@ namespace Lanrinex.Host
 
         public static new MainThread Current { get; private set; }
 
+        /// <summary>
+        /// Once the work is done the app is gone, as a closed app is: what is posted after that never runs.
+        /// </summary>
         public override void Post(SendOrPostCallback callback, object state)
         {
-            if (_queue.IsAddingCompleted)
-            {
-                ThreadPool.QueueUserWorkItem(_ => callback(state));
-            }
-            else
+            try
             {
                 _queue.Add((callback, state));
+            }
+            catch (InvalidOperationException)
+            {
             }
         }
 

@@ -33,14 +33,14 @@ namespace Lanrinex.CustomControls
             var toolbarItems = ((ContentPage)toolbarItem.Parent).ToolbarItems;
 
             // If the item is set as visible, add it if ToolBar doesn't contains the item yet
-            if (((bool)newvalue) && !toolbarItems.Contains(toolbarItem))
+            if ((bool)newvalue)
             {
                 // The add is queued on the main thread because the binding may change the value
                 // from another thread.
-                Device.BeginInvokeOnMainThread(() => toolbarItems.Add(toolbarItem));
+                Device.BeginInvokeOnMainThread(() => { if (!toolbarItems.Contains(toolbarItem)) toolbarItems.Add(toolbarItem); });
             }
             // If the item is set as not visible, then remove it from the Toolbar
-            else if (!((bool)newvalue) && toolbarItems.Contains(toolbarItem))
+            else
             {
                 Device.BeginInvokeOnMainThread(() => toolbarItems.Remove(toolbarItem));
             }

@@ -510,13 +510,12 @@ namespace Lanrinex.ViewModels
         }
 
         /// <summary>
-        /// This always returns false, so the infinite-scroll command never runs.
-        /// ProjectBoardCardPlannedEndDateModified also calls this method, and there the negated
-        /// result is always true.
+        /// Another page is only requested after a full page of 20.
+        /// ProjectBoardCardPlannedEndDateModified also calls this method.
         /// </summary>
         private bool CanExecuteThresholdReached()
         {
-            return false;
+            return _lastLoadedCount == 20;
         }
 
         /// <summary>

@@ -124,9 +124,7 @@ namespace Lanrinex.ViewModels.Cards
 
         public DateTime? SelectedStartDate
         {
-            // An unset start date reads as today, so the picker opens on today's date; a start
-            // date that was cleared therefore reads back as today, not null.
-            get { return _selectedStartDate ?? DateTime.Today; }
+            get { return _selectedStartDate; }
             set { SetProperty(ref _selectedStartDate, value); }
         }
 
@@ -585,8 +583,6 @@ namespace Lanrinex.ViewModels.Cards
             {
                 SelectedStartDate = null;
             }
-            // Because the getter returns today for null, after a clear SelectedStartDate is never
-            // null here; clearing sends today's date rather than an empty one.
             if ((SelectedStartDate == null && StartDate == null) || (SelectedStartDate != null && StartDate != null && SelectedStartDate.Value == StartDate.Value)) return;
             IsBusy = true;
             // The date goes out as its culture-dependent string form, and null is sent when there
@@ -608,8 +604,7 @@ namespace Lanrinex.ViewModels.Cards
         } 
         public Command SaveStartDatePopupCommand { get => _saveStartDatePopupCommand; set => SetProperty(ref _saveStartDatePopupCommand, value); }
         /// <summary>
-        /// Same flow as the start date, but SelectedDueDate has no fallback, so clearing really
-        /// sends null and removes the due date.
+        /// Same flow as the start date: clearing sends null and removes the due date.
         /// </summary>
         private async void ExecuteSaveDueDatePopup(object parameter)
         {
