@@ -1,6 +1,7 @@
 using System;
 using Lanrinex.Models;
 using Lanrinex.Resources;
+using Lanrinex.ViewModels;
 
 namespace Lanrinex.Support
 {
@@ -40,41 +41,12 @@ namespace Lanrinex.Support
         }
 
         /// <summary>
-        /// The due-date label, with the checks of WorkspaceViewModel.GetCardDateType in the same
-        /// order: from and until bound the "later this week" range. No date is Unplanned.
+        /// The due-date label of the workspace's date bucket (WorkspaceViewModel.GetCardDateType): from and until bound
+        /// the "later this week" range. No date is Unplanned.
         /// </summary>
         public static string GetDateTypeTitle(this DateTime? date, DateTime from, DateTime until)
         {
-            if (date != null)
-            {
-                var day = date.Value.Date;
-                if (day < DateTime.UtcNow.Date)
-                {
-                    return AppStrings.DateTypeOverdue;
-                }
-
-                if (day == DateTime.UtcNow.Date)
-                {
-                    return AppStrings.DateTypeToday;
-                }
-
-                if (day == DateTime.UtcNow.Date.AddDays(1))
-                {
-                    return AppStrings.DateTypeTomorrow;
-                }
-
-                if (day >= from.Date && day <= until.Date)
-                {
-                    return AppStrings.DateTypeLater;
-                }
-
-                if (day > until.Date)
-                {
-                    return AppStrings.DateTypeUpcoming;
-                }
-            }
-
-            return AppStrings.DateTypeUnplanned;
+            return AppStrings.ResourceManager.GetString("DateType" + WorkspaceViewModel.GetCardDateType(date, from, until), AppStrings.Culture);
         }
     }
 }

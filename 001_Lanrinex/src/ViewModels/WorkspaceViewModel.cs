@@ -322,7 +322,7 @@ namespace Lanrinex.ViewModels
         /// Tomorrow before the Later range is tested, even if the two overlap. A null due date, or
         /// a date that matches no check, becomes Unplanned.
         /// </summary>
-        private CardDateType GetCardDateType(DateTime? cardDueDate, DateTime firstDate, DateTime lastDate)
+        internal static CardDateType GetCardDateType(DateTime? cardDueDate, DateTime firstDate, DateTime lastDate)
         {
             if (cardDueDate != null)
             {
