@@ -63,7 +63,8 @@ namespace Lanrinex.ViewModels
 
 		private void ReloadMenu(object obj)
 		{
-			LoadMenuInfo();
+			// Live events send this off the main thread, where the menu list may not be rebuilt.
+			MainThread.BeginInvokeOnMainThread(LoadMenuInfo);
 		}
 
 		/// <summary>
