@@ -187,11 +187,14 @@ namespace Lanrinex.Tests
             await session.Until(() => Shows(page, "(0/2)"), "the items");
             var list = ((CardWorkViewModel)AppSession.Find<CardWorkPage>(page).Single().BindingContext).Checklists.Single();
             CheckBox box = AppSession.Find<CheckBox>(page).Single(b => ((CardChecklistItemViewModel)b.BindingContext).Title == "Serif");
+            var item = (CardChecklistItemViewModel)box.BindingContext;
+            int version = item.Version;
             box.IsChecked = true;
-            await session.Until(() => (bool)serif["is_completed"], "the tick");
+            await session.Until(() => (bool)serif["is_completed"] && item.Version > version, "the tick and its live echo");
             Assert.Equal(("(1/2)", 0.5), (list.ChecklistItemsCounter, list.ChecklistItemsProgress));
+            version = item.Version;
             box.IsChecked = false;
-            await session.Until(() => !(bool)serif["is_completed"], "the untick");
+            await session.Until(() => !(bool)serif["is_completed"] && item.Version > version, "the untick and its live echo");
             Assert.Equal(("(0/2)", 0.0), (list.ChecklistItemsCounter, list.ChecklistItemsProgress));
 
             await Tap(session, "Sans");
