@@ -1,6 +1,7 @@
 using Lanrinex.Resources;
 using Lanrinex.Services.Interfaces;
 using Lanrinex.Support;
+using System;
 using System.Threading.Tasks;
 using System.Web;
 using Xamarin.Forms;
@@ -64,27 +65,7 @@ namespace Lanrinex.ViewModels.Cards
         /// <summary>
         /// The description goes as typed (HTML) and HTML-decoded as the raw description.
         /// </summary>
-        private async Task ExecuteSaveNewSubtaskPopup()
-        {
-            try
-            {
-                IsBusy = true;
-
-                var response = await _subtaskService.Create(_cardId, Description, HttpUtility.HtmlDecode(Description));
-                if (response.IsSuccess)
-                {
-                    _navigationService.HideTopPopup();
-                }
-                else
-                {
-                    _navigationService.DisplayMessage(response.GetErrorMessages());
-                }
-            }
-            finally
-            {
-                IsBusy = false;
-            }
-        }
+        private Task ExecuteSaveNewSubtaskPopup() => CloseOnSuccess(() => _subtaskService.Create(_cardId, Description, HttpUtility.HtmlDecode(Description)));
 
         private AsyncCommand _saveEditSubtaskPopupCommand;
 
@@ -97,13 +78,18 @@ namespace Lanrinex.ViewModels.Cards
             }
         }
 
-        private async Task ExecuteSaveEditSubtaskPopup()
+        private Task ExecuteSaveEditSubtaskPopup() => CloseOnSuccess(() => _subtaskService.EditDescription(_cardId, _subtaskId, Description, HttpUtility.HtmlDecode(Description)));
+
+        /// <summary>
+        /// Runs the save or delete; the popup closes on success and stays with the error shown otherwise.
+        /// </summary>
+        private async Task CloseOnSuccess<T>(Func<Task<LanrinexResponse<T>>> call) where T : new()
         {
             try
             {
                 IsBusy = true;
 
-                var response = await _subtaskService.EditDescription(_cardId, _subtaskId, Description, HttpUtility.HtmlDecode(Description));
+                var response = await call();
                 if (response.IsSuccess)
                 {
                     _navigationService.HideTopPopup();
@@ -144,24 +130,7 @@ namespace Lanrinex.ViewModels.Cards
             if (await Application.Current.MainPage.DisplayAlert(AppStrings.CardEdit_DeleteSubtaskConfirmTitle,
                 AppStrings.CardEdit_DeleteSubtaskConfirmBody, AppStrings.Yes, AppStrings.No))
             {
-                try
-                {
-                    IsBusy = true;
-
-                    var response = await _subtaskService.Delete(_subtaskId);
-                    if (response.IsSuccess)
-                {
-                    _navigationService.HideTopPopup();
-                }
-                else
-                {
-                    _navigationService.DisplayMessage(response.GetErrorMessages());
-                }
-                }
-                finally
-                {
-                    IsBusy = false;
-                }
+                await CloseOnSuccess(() => _subtaskService.Delete(_subtaskId));
             }
         }
 
