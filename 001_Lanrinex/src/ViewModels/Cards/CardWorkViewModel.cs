@@ -338,6 +338,11 @@ namespace Lanrinex.ViewModels.Cards
                 {
                     _navigationService.DisplayMessage(response.GetErrorMessages());
                 }
+                else
+                {
+                    // The saved version, so the live echo of this save can't roll back a later tick.
+                    cardChecklistItemViewModel.Version = response.Value.Version;
+                }
             }
             finally
             {
