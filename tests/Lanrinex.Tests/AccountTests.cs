@@ -137,6 +137,8 @@ namespace Lanrinex.Tests
             companies.SelectCompanyCommand.Execute(companies.Companies.Single(c => c.Name == "Acme Studio"));
             await session.WaitFor<TimerTabbedPage>();
             await Registered(session, "100");
+            Company acme = LanrinexHelper.GetCurrentCompany();
+            Assert.True(acme.IsOwned && acme.IsAdmin && acme.IsAtLeastRegularMember && acme.IsAtLeastProjectManager);
         });
 
         [Fact]

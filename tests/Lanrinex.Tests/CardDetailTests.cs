@@ -185,17 +185,17 @@ namespace Lanrinex.Tests
             JObject serif = await Stored(session, "checklist_items", "title", "Serif"), sans = await Stored(session, "checklist_items", "title", "Sans");
             var page = await Reopen(session, Fonts, 1);
             await session.Until(() => Shows(page, "(0/2)"), "the items");
-            var list = ((CardWorkViewModel)AppSession.Find<CardWorkPage>(page).Single().BindingContext).Checklists.Single();
+            ProgressBar progress = AppSession.Find<ProgressBar>(page).Single();
             CheckBox box = AppSession.Find<CheckBox>(page).Single(b => ((CardChecklistItemViewModel)b.BindingContext).Title == "Serif");
             var item = (CardChecklistItemViewModel)box.BindingContext;
             int version = item.Version;
             box.IsChecked = true;
             await session.Until(() => (bool)serif["is_completed"] && item.Version > version, "the tick and its live echo");
-            Assert.Equal(("(1/2)", 0.5), (list.ChecklistItemsCounter, list.ChecklistItemsProgress));
+            Assert.Equal((true, 0.5), (Shows(page, "(1/2)"), progress.Progress));
             version = item.Version;
             box.IsChecked = false;
             await session.Until(() => !(bool)serif["is_completed"] && item.Version > version, "the untick and its live echo");
-            Assert.Equal(("(0/2)", 0.0), (list.ChecklistItemsCounter, list.ChecklistItemsProgress));
+            Assert.Equal((true, 0.0), (Shows(page, "(0/2)"), progress.Progress));
 
             await Tap(session, "Sans");
             Write(await session.WaitFor<CardChecklistItemDescriptionPopup>(), "Sans serif");

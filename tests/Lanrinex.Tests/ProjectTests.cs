@@ -237,7 +237,7 @@ namespace Lanrinex.Tests
         {
             for (int day = 1; day <= 21; day++)
             {
-                session.Server.Store.Add("time_entries", new JObject { ["organization_id"] = 10, ["member_id"] = 101, ["project_id"] = 300, ["minutes"] = day, ["working_date"] = $"2026-11-{day:00}T00:00:00" });
+                session.Server.Store.Add("time_entries", new JObject { ["organization_id"] = 10, ["member_id"] = 101, ["project_id"] = 300, ["minutes"] = day, ["working_date"] = $"2026-11-{day:00}T00:00:00", ["project_board_task_id"] = day == 1 ? 800 : null });
             }
             session.Server.Store.Add("time_entries", new JObject { ["organization_id"] = 10, ["member_id"] = 100, ["project_id"] = 301, ["minutes"] = 5, ["working_date"] = "2026-11-30T00:00:00" });
             await OpenProject(session);
@@ -258,6 +258,7 @@ namespace Lanrinex.Tests
             HostPlatform.AlertAnswer = true;
             await time.DeleteTimeEntryCommand.ExecuteAsync(last);
             Assert.Null(session.Server.Store.Get("time_entries", last.ID));
+            await session.Until(() => time.TimeEntries.All(e => e.ID != last.ID), "the deleted entry's row to go");
         });
     }
 }

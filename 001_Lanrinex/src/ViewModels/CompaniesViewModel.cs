@@ -162,8 +162,9 @@ namespace Lanrinex.ViewModels
         {
             var mapper = new CompanyMapper();
             // The current company must be set first, because RefreshUserPreferences reads its
-            // UserCompanyId.
-            LanrinexHelper.SetCurrentCompany(mapper.MapViewModelToModel((CompanyViewModel)selectedItem));
+            // UserCompanyId. It is stored as the server returns it, with the member's role flags.
+            var companyResponse = await _companyService.GetCompany(((CompanyViewModel)selectedItem).ID);
+            LanrinexHelper.SetCurrentCompany(companyResponse.IsSuccess ? companyResponse.Value.FirstOrDefault() : mapper.MapViewModelToModel((CompanyViewModel)selectedItem));
 
             await RefreshUserPreferences();
         }

@@ -29,8 +29,7 @@ namespace Lanrinex.ViewModels
         #region Regular fields
 
         /// <summary>
-        /// Guards every live hub handler; the shown code only ever sets it to false, so those
-        /// handlers do nothing until something sets it true.
+        /// Guards every live hub handler; set once a page has loaded, cleared by the resets.
         /// </summary>
         bool _loadedOnce;
         bool _displayNoData;
@@ -236,6 +235,7 @@ namespace Lanrinex.ViewModels
                     // Advanced before the count check, so a successful empty page still moves to
                     // the next page number.
                     _nextPageToLoad++;
+                    _loadedOnce = true;
                     if (result.Value.Count > 0)
                     {
                         // Only non-empty pages update this; an empty page leaves the previous

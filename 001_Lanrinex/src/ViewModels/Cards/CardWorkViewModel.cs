@@ -342,6 +342,7 @@ namespace Lanrinex.ViewModels.Cards
                 {
                     // The saved version, so the live echo of this save can't roll back a later tick.
                     cardChecklistItemViewModel.Version = response.Value.Version;
+                    Checklists.FirstOrDefault(c => c.ChecklistItems.Contains(cardChecklistItemViewModel))?.RefreshCounter();
                 }
             }
             finally
