@@ -137,6 +137,10 @@ public sealed class LiveEvents
                     _hub.Send(Company, (int)e["organization_id"], created ? "projectCreated" : "projectDeleted", id);
                 if (deleted)
                     _hub.Send(Project, id, "projectDeleted", id);
+                if (Diff("name"))
+                    _hub.Send(Project, id, "projectCodeModified", id, e["name"]);
+                if (Diff("display_color"))
+                    _hub.Send(Project, id, "projectColorModified", id, e["display_color"]);
                 if (Diff("customer_id"))
                     _hub.Send(Project, id, "projectClientModified", id, (int?)e["customer_id"] ?? 0, _s.Get("customers", (int?)e["customer_id"])?["name"]);
                 break;

@@ -138,8 +138,9 @@ public static class TimeEndpoints
             return error;
         foreach (var key in new[] { "minutes", "working_date", "note", "start_time", "end_time" })
             entry[key] = sent[key]?.DeepClone();
-        if (Api.Clock(entry["working_date"]) == null)
+        if (Api.Clock(entry["working_date"]) is not { } day)
             return Api.Error(400, "working_date", "The working date is required.");
+        entry["working_date"] = Api.Local(day.Date);
         if ((int?)c.Org["time_tracking_type"] == 1 && Api.Clock(entry["start_time"]) is { } from && Api.Clock(entry["end_time"]) is { } to)
             entry["minutes"] = (int)(to - from).TotalMinutes;
         if (((int?)entry["minutes"] ?? 0) <= 0)

@@ -128,6 +128,11 @@ namespace Lanrinex.Tests
             Assert.Equal("Website Relaunch", (string)saved["name"]);
             Assert.Equal(200, (int)saved["customer_id"]);
             Assert.Equal("New public site", (string)saved["description"]);
+            var projects = (ProjectsViewModel)AppSession.Find<ProjectsPage>(session.App.MainPage).Single().BindingContext;
+            await session.Until(() => project.Name == "Website Relaunch" && projects.Projects.Any(p => p.Name == "Website Relaunch"), "the new name live");
+            saved["display_color"] = "#e91e63";
+            session.Server.Store.Touch("projects", saved);
+            await session.Until(() => project.ProjectColor == "#e91e63" && projects.Projects.Single(p => p.ID == 300).DisplayColor == "#e91e63", "the new colour live");
         });
 
         [Fact]

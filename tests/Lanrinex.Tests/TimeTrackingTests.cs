@@ -280,8 +280,8 @@ namespace Lanrinex.Tests
         [Fact]
         public void Creating_a_time_entry_stores_its_date_duration_project_service_board_card_and_note() => AppSession.Run(async session =>
         {
+            AddEntry(session, 0, 20);
             var page = await NewTimeEntry(session);
-            AppSession.Find<DatePicker>(page).Single().Date = DateTime.Today.AddDays(-1);
             await PickTime(session, "00:00", new TimeSpan(1, 30, 0));
             await Pick<LookupProjectsPage, LookupProjectViewModel>(session, AppStrings.DefaultProjectDDLText, p => p.ID == 300);
             await Pick<LookupProjectItemsPage, LookupProjectItemViewModel>(session, AppStrings.DefaultProjectItemDDLText, i => i.Code == "DES");
@@ -291,11 +291,14 @@ namespace Lanrinex.Tests
             TapTitle(session);
 
             await session.WaitFor<TimerTabbedPage>();
-            var saved = session.Server.Store["time_entries"].Single();
+            var saved = session.Server.Store["time_entries"].Last();
             Assert.Equal(new int?[] { 300, 401, 600, 800, 90 }, new[] { "project_id", "project_service_id", "project_board_id", "project_board_task_id", "minutes" }.Select(k => (int?)saved[k]));
-            Assert.Equal(DateTime.Today.AddDays(-1), (DateTime)saved["working_date"]);
+            Assert.Equal(DateTime.Today, (DateTime)saved["working_date"]);
             Assert.Equal("Hero copy", (string)saved["note"]);
             Assert.Contains(AppStrings.TimeEntryCreatedSuccessfully, HostToast.Messages);
+            var timers = (TimersViewModel)AppSession.Find<TimersPage>(session.Page).Single().BindingContext;
+            timers.RefreshPageCommand.Execute(null);
+            await session.Until(() => !timers.IsBusy && timers.GroupedTimeEntries.Count == 1 && timers.GroupedTimeEntries[0].IsToday, "one group for today");
         }, start: false);
 
         [Fact]
