@@ -43,6 +43,23 @@ public sealed class ApiServer : IDisposable
 
     public void Dispose() => _app.DisposeAsync().AsTask().GetAwaiter().GetResult();
 
+    /// <summary>
+    /// Runs a read of the store under the gate the requests hold, so another thread (a test) never meets a list or an
+    /// item halfway through a request's change.
+    /// </summary>
+    public T Read<T>(Func<Store, T> read)
+    {
+        _gate.Wait();
+        try
+        {
+            return read(Store);
+        }
+        finally
+        {
+            _gate.Release();
+        }
+    }
+
     async Task Guard(HttpContext h, RequestDelegate next)
     {
         if (h.Request.Path.StartsWithSegments("/signalR"))

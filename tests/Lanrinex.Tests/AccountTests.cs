@@ -23,7 +23,7 @@ namespace Lanrinex.Tests
     public class AccountTests
     {
         static JToken Tags(AppSession session) =>
-            session.Server.Store.Installations.TryGetValue("lanrinex-host", out JObject installation) ? installation["tags"] : null;
+            session.Server.Read(store => store.Installations.TryGetValue("lanrinex-host", out JObject installation) ? installation["tags"] : null);
 
         static Task Registered(AppSession session, string tag) =>
             session.Until(() => (string)Tags(session)?.Single() == tag, "the device registered with tag " + tag);
