@@ -264,6 +264,8 @@ namespace Lanrinex.Tests
             await session.Until(() => HostToast.Messages.Skip(toasts).Contains(AppStrings.Attachement_AuthorizedFileSizeError), "the refusal");
             Assert.Equal(new[] { "brief.pdf", "hero.png", "board.jpg" }, session.Server.Store["attachments"].Select(a => (string)a["file_name"]));
 
+            // The uploads' live events come first: one that lands after the refresh's reload lists its file twice.
+            await session.Until(() => attachments.Attachments.Count == 3, "the uploads' live events");
             AppSession.Find<RefreshView>(page).Single().Command.Execute(null);
             await session.Until(() => session.Screen.Contains("[Label] board.jpg"), "the uploads");
             await attachments.OpenAttachmentCommand.ExecuteAsync(attachments.Attachments.Single(a => a.FileName == "hero.png"));
