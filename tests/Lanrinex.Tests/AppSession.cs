@@ -90,6 +90,11 @@ namespace Lanrinex.Tests
             }
         }
 
+        /// <summary>
+        /// Waits for a condition on the stand-in server's store, read under the gate its requests hold.
+        /// </summary>
+        public Task UntilStored(Func<Store, bool> condition, string what) => Until(() => Server.Read(condition), what);
+
         public static IEnumerable<T> Find<T>(Element root)
         {
             if (root is T match)

@@ -119,7 +119,7 @@ namespace Lanrinex.Tests
         /// <summary>
         /// Waits until the change is stored and its popup has closed on the card page.
         /// </summary>
-        static Task Saved(AppSession session, Func<bool> stored, string what) => session.Until(() => session.Server.Read(_ => stored()) && session.Page is CardTabbedPage, what);
+        static Task Saved(AppSession session, Func<bool> stored, string what) => session.UntilStored(_ => stored() && session.Page is CardTabbedPage, what);
 
         static async Task<JObject> Stored(AppSession session, string table, string property, string value)
         {
@@ -190,11 +190,11 @@ namespace Lanrinex.Tests
             var item = (CardChecklistItemViewModel)box.BindingContext;
             int version = item.Version;
             box.IsChecked = true;
-            await session.Until(() => session.Server.Read(_ => (bool)serif["is_completed"] && item.Version > version), "the tick and its live echo");
+            await session.UntilStored(_ => (bool)serif["is_completed"] && item.Version > version, "the tick and its live echo");
             Assert.Equal((true, 0.5), (Shows(page, "(1/2)"), progress.Progress));
             version = item.Version;
             box.IsChecked = false;
-            await session.Until(() => session.Server.Read(_ => !(bool)serif["is_completed"] && item.Version > version), "the untick and its live echo");
+            await session.UntilStored(_ => !(bool)serif["is_completed"] && item.Version > version, "the untick and its live echo");
             Assert.Equal((true, 0.0), (Shows(page, "(0/2)"), progress.Progress));
 
             await Tap(session, "Sans");

@@ -79,7 +79,7 @@ namespace Lanrinex.Tests
             session.Tap(AppStrings.Workspace_Project_View);
             await session.Until(() => workspace.GroupedWorkspaceCards.Count == 1, "the project group");
             Assert.Equal(new[] { "Website Redesign: Choose the fonts, Set up the API" }, Groups(workspace));
-            await session.Until(() => session.Server.Read(store => (int)store.Get("preferences", 900)["workspace_view_display_type"] == 1), "the saved preference");
+            await session.UntilStored(store => (int)store.Get("preferences", 900)["workspace_view_display_type"] == 1, "the saved preference");
 
             for (int i = 1; i <= 20; i++)
             {
@@ -137,9 +137,9 @@ namespace Lanrinex.Tests
             await session.Until(() => session.Screen.Contains("Two fonts at most"), "the comments tab");
 
             await TapWhenShown(session, AppStrings.MarkAsDone_Action);
-            await session.Until(() => session.Server.Read(store => store.Get("cards", 802)["done_date"].Type == JTokenType.String), "the card done");
+            await session.UntilStored(store => store.Get("cards", 802)["done_date"].Type == JTokenType.String, "the card done");
             await TapWhenShown(session, AppStrings.MarkAsNotDone_Action);
-            await session.Until(() => session.Server.Read(store => store.Get("cards", 802)["done_date"].Type == JTokenType.Null), "the card not done");
+            await session.UntilStored(store => store.Get("cards", 802)["done_date"].Type == JTokenType.Null, "the card not done");
 
             session.Tap(AppStrings.Delete_Action);
             await Task.Delay(200);
@@ -162,7 +162,7 @@ namespace Lanrinex.Tests
             var description = (CardEditDescriptionViewModel)(await session.WaitFor<CardDescriptionPopup>()).BindingContext;
             description.Description = "<p>REST first</p>";
             description.SaveDescriptionPopupCommand.Execute(null);
-            await session.Until(() => session.Server.Read(_ => (string)stored["description"] == "<p>REST first</p>"), "the description");
+            await session.UntilStored(_ => (string)stored["description"] == "<p>REST first</p>", "the description");
 
             info.OpenAssignMembersPopupCommand.Execute(null);
             var members = (CardAssignMemberViewModel)(await session.WaitFor<LookupCardMembersPopup>()).BindingContext;
@@ -185,11 +185,11 @@ namespace Lanrinex.Tests
 
             PickDate(page.FindByName<DatePicker>("StartDatePicker"), new DateTime(2026, 12, 15));
             PickDate(page.FindByName<DatePicker>("DueDatePicker"), new DateTime(2026, 12, 31));
-            await session.Until(() => session.Server.Read(_ => (string)stored["planned_start_date"] == "2026-12-15T00:00:00" && (string)stored["due_date"] == "2026-12-31T00:00:00"), "the dates");
+            await session.UntilStored(_ => (string)stored["planned_start_date"] == "2026-12-15T00:00:00" && (string)stored["due_date"] == "2026-12-31T00:00:00", "the dates");
             await session.Until(() => info.IsStartDate && info.IsDueDate, "the dates shown");
             info.SaveStartDatePopupCommand.Execute("clear");
             info.SaveDueDatePopupCommand.Execute("clear");
-            await session.Until(() => session.Server.Read(_ => (string)stored["planned_start_date"] == null && (string)stored["due_date"] == null), "the dates cleared");
+            await session.UntilStored(_ => (string)stored["planned_start_date"] == null && (string)stored["due_date"] == null, "the dates cleared");
 
             info.OpenLookupBoardListsPopupCommand.Execute(null);
             var lists = (CardEditBoardListViewModel)(await session.WaitFor<LookupBoardListsPopup>()).BindingContext;
@@ -222,10 +222,10 @@ namespace Lanrinex.Tests
             await OpenCard(session, "Set up the API");
 
             await TapWhenShown(session, AppStrings.StartTimer_Action);
-            await session.Until(() => session.Server.Read(store => store["timers"].Any(t => (int?)t["project_board_task_id"] == 801 && (int)t["member_id"] == 100)), "the running timer");
+            await session.UntilStored(store => store["timers"].Any(t => (int?)t["project_board_task_id"] == 801 && (int)t["member_id"] == 100), "the running timer");
             await TapWhenShown(session, AppStrings.StopTimer_Action);
 
-            await session.Until(() => session.Server.Read(store => store["timers"].Count == 0), "the stopped timer");
+            await session.UntilStored(store => store["timers"].Count == 0, "the stopped timer");
             Assert.Equal(801, (int)session.Server.Store["time_entries"].Single()["project_board_task_id"]);
         });
 
