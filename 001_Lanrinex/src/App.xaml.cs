@@ -308,10 +308,10 @@ namespace Lanrinex
                 LanrinexResponse<System.Collections.Generic.List<Models.Company>> companyService = (LanrinexResponse<System.Collections.Generic.List<Company>>)await container.Resolve<ICompanyService>().GetCompany(cachedCompanyId);
 
 
-                if (companyService.IsSuccess)
+                if (companyService.IsSuccess && companyService.Value.FirstOrDefault() != null)
                 {
-                    // The first company in the response becomes current. An empty list makes the
-                    // current company null.
+                    // The first company in the response becomes current. An empty list is treated
+                    // like a failed fetch.
                     LanrinexHelper.SetCurrentCompany(companyService.Value.FirstOrDefault());
                     IUserCompanyPreferenceService userCompanyPreferenceService = container.Resolve<IUserCompanyPreferenceService>();
 
