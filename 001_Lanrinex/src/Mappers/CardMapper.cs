@@ -151,8 +151,9 @@ namespace Lanrinex.Mappers
 
             }
 
-            // AssignedLabelIds is not cleared first, so mapping into the same view model twice
-            // adds duplicate IDs.
+            // AssignedLabelIds is cleared first, so mapping into the same view model twice
+            // replaces the IDs.
+            cardInformationViewModel.AssignedLabelIds.Clear();
             foreach (int item in card.AssignedLabelIds)
             {
                 cardInformationViewModel.AssignedLabelIds.Add(item);
