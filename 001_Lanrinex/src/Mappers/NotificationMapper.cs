@@ -23,8 +23,6 @@ namespace Lanrinex.Mappers
             notificationViewModel.ID = notification.ID;
             notificationViewModel.CreationDate = notification.CreationDate;
             notificationViewModel.Body = notification.Body;
-            // Body is set twice and the second write wins, so Body ends up holding PreviousValue.
-            notificationViewModel.Body = notification.PreviousValue;
             notificationViewModel.ReadDate = notification.ReadDate;
             notificationViewModel.ViewDate = notification.ViewDate;
             notificationViewModel.SenderMember = notification.NotificationSender != null ? new UserProfileMapper().MapModelToUserProfileViewModel(notification.NotificationSender) : null;
