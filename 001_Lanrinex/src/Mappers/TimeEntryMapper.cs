@@ -127,7 +127,8 @@ namespace Lanrinex.Mappers
                 CardId = timeEntryViewModel.CardId,
                 CreationDate = timeEntryViewModel.CreationDate,
                 WorkingDate = timeEntryViewModel.WorkingDate,
-                MemberId = LanrinexHelper.GetCurrentUser().UserCompanyId
+                MemberId = LanrinexHelper.GetCurrentUser().UserCompanyId,
+                Note = timeEntryViewModel.Note
             };
         }
 
