@@ -14,6 +14,11 @@ namespace Xamarin.Auth
 
         public event EventHandler<AuthenticatorCompletedEventArgs> Completed;
 
+        /// <summary>
+        /// Raised when the sign-in flow fails; this stand-in has no web flow that can fail.
+        /// </summary>
+        public event EventHandler<AuthenticatorErrorEventArgs> Error;
+
         internal void OnCompleted(Account account)
         {
             Completed?.Invoke(this, new AuthenticatorCompletedEventArgs(account));
@@ -30,6 +35,11 @@ namespace Xamarin.Auth
         public Account Account { get; }
 
         public bool IsAuthenticated => Account != null;
+    }
+
+    public class AuthenticatorErrorEventArgs : EventArgs
+    {
+        public string Message { get; set; }
     }
 
     public class Account

@@ -169,6 +169,14 @@ namespace Lanrinex.Services
 
             };
 
+            authenticator.Error += (o, ea) =>
+            {
+                lanrinexResponse.StatusCode = HttpStatusCode.BadRequest;
+                lanrinexResponse.Value = false;
+                lanrinexResponse.Messages.Errors.Add(new MessageInfo { Description = AppStrings.ServerError });
+                taskCompletionSource.TrySetResult(new AuthenticatorCompletedEventArgs(null));
+            };
+
             AuthenticationState.Authenticator = authenticator;
             var presenter = new OAuthLoginPresenter();
             presenter.Login(authenticator);
