@@ -47,8 +47,11 @@ namespace Lanrinex.Services
 
                 var result = await SendAsync(HttpMethod.Delete, $"notification_hub/installations/{uniqueId}");
 
-                // The saved token and tags are removed only after the delete call returns without
-                // throwing. A failed call keeps them, so a later attempt can run again.
+                if (result == null || !result.IsSuccess)
+                    throw new Exception("The service did not remove the installation.");
+
+                // The saved token and tags are removed only after the delete call succeeds.
+                // A failed call keeps them, so a later attempt can run again.
                 Application.Current.Properties.Remove("cached_device_token");
                 Application.Current.Properties.Remove("cached_tags");
 
