@@ -108,6 +108,13 @@ namespace Lanrinex.Support
             {
                 var navigationService = new NavigationService();
                 navigationService.DisplayMessage(ex.Message);
+                // A start that failed leaves no usable connection, so it is dismissed and the next
+                // call builds a new one. A failed replay keeps the started connection.
+                if (_connection?.State != ConnectionState.Connected)
+                {
+                    DismissCurrentConnection();
+                    return false;
+                }
             }
 
             return true;
