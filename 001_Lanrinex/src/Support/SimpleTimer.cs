@@ -11,6 +11,7 @@ namespace Lanrinex.Support
         readonly TimeSpan _interval;
         readonly Action _tick;
         readonly bool _runOnce;
+        int _generation;
 
         public SimpleTimer(TimeSpan interval, Action tick, bool runOnce = false)
         {
@@ -29,6 +30,7 @@ namespace Lanrinex.Support
             }
 
             IsRunning = true;
+            _generation++;
             // Not awaited, so the loop runs on its own and Start returns at once.
             RunTimer();
             return this;
@@ -41,11 +43,12 @@ namespace Lanrinex.Support
 
         async Task RunTimer()
         {
-            while (IsRunning)
+            var generation = _generation;
+            while (IsRunning && generation == _generation)
             {
                 await Task.Delay(_interval);
                 // Checked again after the delay so that a Stop during the wait prevents the tick.
-                if (IsRunning)
+                if (IsRunning && generation == _generation)
                 {
                     _tick.Invoke();
                     if (_runOnce)
