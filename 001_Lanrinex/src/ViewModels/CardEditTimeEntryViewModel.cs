@@ -724,13 +724,13 @@ namespace Lanrinex.ViewModels
                     Duration = time;
                     break;
                 case (int)TargetField.Start:
-                    // The picked time is put on today's UTC date. Only the time of day matters,
-                    // and ValidateSave compares nothing else.
-                    var date = DateTime.UtcNow.Date;
+                    // The picked time is put on the entry's existing date, or today's UTC date when
+                    // none is set. ValidateSave compares only the time of day.
+                    var date = EndTime?.Date ?? StartTime?.Date ?? DateTime.UtcNow.Date;
                     StartTime = date.Add(time);
                     break;
                 case (int)TargetField.End:
-                    var endDate = DateTime.UtcNow.Date;
+                    var endDate = StartTime?.Date ?? EndTime?.Date ?? DateTime.UtcNow.Date;
                     EndTime = endDate.Add(time);
                     break;
                 default:
