@@ -70,11 +70,11 @@ namespace Lanrinex.ViewModels.Cards
                     // if filename's length > 200, keep last . and extension in it
 
                     int index = _fileName.LastIndexOf('.');
-                    if (index >= 0)
+                    if (index >= 0 && _fileName.Length - index <= 200)
                     {
                         string extension = _fileName.Substring(index);
-                        // If the extension alone is longer than 200 characters, the length passed
-                        // to Substring is negative and this throws.
+                        // The extension is at most 200 characters here, so the length passed
+                        // to Substring is never negative.
                         return _fileName.Substring(0, 200 - extension.Length) + extension;
                     }
                     return _fileName.Substring(0, 200);
