@@ -34,6 +34,7 @@ namespace Lanrinex.ViewModels.Cards
         private int _cardId;
         private bool _loadedOnce;
         private bool _isRefreshing;
+        private object _signalRHub;
 
         #region Constructors
 
@@ -181,14 +182,15 @@ namespace Lanrinex.ViewModels.Cards
 
 
         /// <summary>
-        /// Handlers do not filter on projectBoardCardId, so events for any card on the board reach
-        /// this list. Created events add the fetched attachment whatever its card.
+        /// Display name and delete handlers do not filter on projectBoardCardId, so events for any
+        /// card on the board reach this list. Created events are only added for this card.
         /// </summary>
         protected override void InitializeSignalR()
         {
             var hub = SignalRClient.GetLanrinexHub(SignalRClient.HubName.Board);
-            if (hub != null)
+            if (hub != null && !ReferenceEquals(hub, _signalRHub))
             {
+                _signalRHub = hub;
                 // Detects when an attachment display name changes
                 hub.On<int, int, string>("projectBoardCardAttachmentDisplayNameChanged",
                     (projectBoardCardId, attachmentId, displayName) =>
@@ -200,7 +202,10 @@ namespace Lanrinex.ViewModels.Cards
                 hub.On<int, int, string, int>("projectBoardCardAttachmentCreated",
                     async (projectBoardCardId, attachmentRelationId, uniqueIdentifier, attachmentId) =>
                     {
-                        await AttachmentCreated(attachmentRelationId);
+                        if (projectBoardCardId == CardId)
+                        {
+                            await AttachmentCreated(attachmentRelationId);
+                        }
                     });
 
                 //Detects when an attachment is deleted
