@@ -626,12 +626,16 @@ namespace Lanrinex.ViewModels.Cards
             this.ProjectName = selectedLookupProjectViewModel.Name;
             this.BoardId = 0;
             this.BoardName = AppStrings.DefaultBoardDDLText;
+            this.BoardListId = 0;
+            this.BoardListName = AppStrings.DefaultBoardListDDLText;
         }
 
         public void OnBoardSelected(LookupBoardViewModel selectedLookupBoardViewModel)
         {
             this.BoardId = selectedLookupBoardViewModel.ID;
             this.BoardName = selectedLookupBoardViewModel.Name;
+            this.BoardListId = 0;
+            this.BoardListName = AppStrings.DefaultBoardListDDLText;
         }
 
         /// <summary>
