@@ -126,9 +126,15 @@ namespace Lanrinex.ViewModels.Cards
             if (selectedBoard == null || selectedBoard.IsDirty)
                 return;
 
-            // The response's success is not checked. card.Value is passed on as it is, even after
-            // an error.
+            // On an error the message is shown and the popup stays open; card.Value is passed on
+            // only after a successful response.
             var card = await _cardService.EditBoardList(_cardId, selectedBoard.ID); 
+
+            if (!card.IsSuccess)
+            {
+                _navigationService.DisplayMessage(card.GetErrorMessages());
+                return;
+            }
 
             SelectedStatus = selectedBoard;
             _navigationService.HideTopPopup();
