@@ -134,10 +134,9 @@ namespace Lanrinex.ViewModels.Cards
                     cardMapper.MapModelToEditViewModel(result.Value, this);
 
                     // The mapper has just filled TimerId from the loaded card, so this checks
-                    // whether the card says a timer is attached. A null TimerId also differs from
-                    // default(int), so it enters this branch as well. Only the first timer
-                    // returned is used, and it is not matched against this card.
-                    if (TimerId != default(int))
+                    // whether the card says a timer is attached. A null TimerId skips this branch.
+                    // Only the timer whose id matches the card's TimerId is used.
+                    if (TimerId.HasValue && TimerId != default(int))
                     {
                         var timerResult = await _timerService.GetTimers();
 
@@ -145,7 +144,7 @@ namespace Lanrinex.ViewModels.Cards
                         {
                             TimerMapper timerMapper = new TimerMapper();
 
-                            Timer modelTimer = timerResult.Value.FirstOrDefault();
+                            Timer modelTimer = timerResult.Value.FirstOrDefault(t => t.ID == TimerId);
 
                             if (modelTimer != null)
                             {
@@ -184,6 +183,7 @@ namespace Lanrinex.ViewModels.Cards
         /// </summary>
         private void UpdateToolbarMarkAsDone(CardInformationViewModel cardInformationViewModel)
         {
+            IsDone = cardInformationViewModel.IsDone;
             DisplayMarkAsNotDone = cardInformationViewModel.IsDone;
             DisplayMarkAsDone = !DisplayMarkAsNotDone;
         }
