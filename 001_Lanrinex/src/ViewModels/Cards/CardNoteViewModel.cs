@@ -78,6 +78,7 @@ namespace Lanrinex.ViewModels.Cards
             // duplicate callbacks. The duplicate check in CardNoteCreated keeps a note from being
             // added twice.
             InitializeSignalR();
+            _loadedOnce = false;
             InitializeCommentslist(cardEditViewModel);
         }
 
@@ -95,6 +96,7 @@ namespace Lanrinex.ViewModels.Cards
                     // This is set only on success, so a failed load is retried on the next tab
                     // selection.
                     _loadedOnce = true;
+                    Messages.Clear();
 
                     if (notes.Value != null && notes.Value.Count > 0)
                     {
