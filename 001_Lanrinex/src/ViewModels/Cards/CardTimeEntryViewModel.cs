@@ -27,6 +27,7 @@ namespace Lanrinex.ViewModels.Cards
         private readonly ITimeEntryService _timeEntryService;
 
         private bool _loadedOnce = false;
+        private object _registeredHubProxy;
         private bool _displayNoData;
         private ObservableCollection<TimeEntryViewModel> _timeEntries;
         private CardEditViewModel _cardEditViewModel;
@@ -71,8 +72,8 @@ namespace Lanrinex.ViewModels.Cards
         {
             // Resets the once-only guard so the list is reloaded from the server on refresh.
             _loadedOnce = false;
-            // Each refresh registers the hub handlers again, so one server event may run a handler
-            // more than once.
+            // The hub handlers are registered only once per hub proxy, so a refresh does not add
+            // them again.
             InitializeSignalR();
             await InitializeTimeEntriesList(cardEditViewModel);
         }
@@ -208,8 +209,9 @@ namespace Lanrinex.ViewModels.Cards
         protected override void InitializeSignalR()
         {
             var lanrinexHubProxy = SignalRClient.GetLanrinexHub(SignalRClient.HubName.Board);
-            if (lanrinexHubProxy != null)
+            if (lanrinexHubProxy != null && !ReferenceEquals(lanrinexHubProxy, _registeredHubProxy))
             {
+                _registeredHubProxy = lanrinexHubProxy;
                 // The first argument is the list ID and is unused. The hours value is ignored too;
                 // each handler reloads the entry from the server instead.
                 lanrinexHubProxy.On<int, int, int, decimal?>("projectBoardCardWorkingHourCreated", async (projectBoardListId, projectBoardCardId, projectBoardCardWorkingHourId, workedHours) =>
@@ -232,8 +234,8 @@ namespace Lanrinex.ViewModels.Cards
         private async Task ProjectBoardCardWorkingHourCreated(int cardId, int timeEntryId)
         {
             // Live events are ignored until the first successful load, so they cannot add to a
-            // list that is still empty.
-            if (_loadedOnce)
+            // list that is still empty. Events for other cards are ignored.
+            if (_loadedOnce && _cardEditViewModel != null && cardId == _cardEditViewModel.ID)
             {
                 try
                 {
