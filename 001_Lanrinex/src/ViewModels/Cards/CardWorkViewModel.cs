@@ -31,6 +31,7 @@ namespace Lanrinex.ViewModels.Cards
         private ObservableCollection<CardSubtaskViewModel> _cardSubtasks;
         private ObservableCollection<CardChecklistViewModel> _cardChecklists;
         private CardEditViewModel _cardEditViewModel;
+        private object _registeredHubProxy;
 
         #endregion
 
@@ -61,7 +62,7 @@ namespace Lanrinex.ViewModels.Cards
 
         /// <summary>
         /// Clearing _isLoaded forces InitializeWorkList to fetch again. SignalR handlers are
-        /// registered again on each refresh.
+        /// registered once per hub proxy.
         /// </summary>
         private void RefreshCardWork(CardEditViewModel cardEditViewModel)
         {
@@ -398,8 +399,9 @@ namespace Lanrinex.ViewModels.Cards
         {
             // If the board hub is not available, no live updates are registered.
             var hubProxy = SignalRClient.GetLanrinexHub(SignalRClient.HubName.Board);
-            if (hubProxy != null)
+            if (hubProxy != null && !ReferenceEquals(hubProxy, _registeredHubProxy))
             {
+                _registeredHubProxy = hubProxy;
                 hubProxy.On<int, int, int, string>("projectBoardCardSubCardCreated", (projectBoardListId, projectBoardCardId, projectBoardCardSubCardId, rawDescription) =>
                 {
                     SubtaskCreated(projectBoardCardId, projectBoardCardSubCardId, rawDescription);
@@ -505,8 +507,7 @@ namespace Lanrinex.ViewModels.Cards
                         var checklist = checklistMapper.MapModelToViewModel(cardId, response.Value[0]);
                         // For each entry in the pushed order, a checklist already shown gets its
                         // new order and version. An entry not yet shown causes the fetched
-                        // checklist to be added. If more than one entry is missing, that same
-                        // instance is added once per missing entry, so a duplicate can appear.
+                        // checklist to be added, at most once and only for the open card.
                         foreach (var item in orderedCheckList)
                         {
                             var CheckListVM = Checklists.FirstOrDefault(x => x.ID == item.ID && x.CardId == cardId);
@@ -515,7 +516,7 @@ namespace Lanrinex.ViewModels.Cards
                                 CheckListVM.Order = item.Order;
                                 CheckListVM.Version = item.Version;
                             }
-                            else
+                            else if (cardId == ID && !Checklists.Contains(checklist))
                                 Checklists.Add(checklist);
                         }
                         // Re-sorting rebuilds the whole collection after Order has been set on
