@@ -120,6 +120,10 @@ namespace Lanrinex.ViewModels
                 // again next time.
                 _nextPageToLoad++;
 
+                // Counted before filtering, so a full server page keeps paging going even when
+                // non-members are removed from it.
+                _lastLoadedCount = companies.Value.Count();
+
                 //Companies that user are not Company Administrator or Regular Group Member if return
                 //or user has no company associated we display No Data Message Label
                 var filteredCompanies = companies.Value.Where(x => x.IsAtLeastRegularMember);
@@ -127,10 +131,6 @@ namespace Lanrinex.ViewModels
                 if (filteredCompanies.Count() != 0)
                 {
                     DisplayNoData = false;
-
-                    // Counted after filtering, so a full page with non-members removed falls below
-                    // 20 and stops further paging.
-                    _lastLoadedCount = filteredCompanies.Count();
 
                     IsRefreshing = false;
 
@@ -144,9 +144,9 @@ namespace Lanrinex.ViewModels
             {
                 _navigationService.DisplayMessage(companies.GetErrorMessages());
             }
-            // Reached on failure and on an empty filtered page. During paging this also shows the
-            // no-data label, even though earlier pages are still in the list.
-            DisplayNoData = true;
+            // Reached on failure and on an empty filtered page. The no-data label is shown only for
+            // the first page, so earlier pages stay in view while paging.
+            DisplayNoData = pageToLoad == 1;
             IsRefreshing = false;
 
             return new List<CompanyViewModel>();
