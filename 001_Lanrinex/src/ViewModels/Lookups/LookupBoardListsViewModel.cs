@@ -119,24 +119,24 @@ namespace Lanrinex.ViewModels.Lookups
             {
                 _navigationService.DisplayMessage(response.GetErrorMessages());
                 IsBusy = false;
-                DisplayNoData = true;
+                DisplayNoData = pageToLoad == 1;
                 return new ObservableCollection<LookupBoardListViewModel>();
             }
 
             // The page number moves on even when the page is empty, so the next threshold request
             // asks for the page after it.
             _nextPageToLoad++;
-            // An empty page sets the empty-state flag even when it is a later page and earlier
-            // items are still shown.
+            // An empty page ends paging; the empty-state flag is set only when it is the first page.
             if (response.Value.Count == 0)
             {
+                _lastLoadedCount = 0;
                 IsBusy = false;
-                DisplayNoData = true;
+                DisplayNoData = pageToLoad == 1;
                 return new ObservableCollection<LookupBoardListViewModel>();
             }
 
-            // Not updated on failure or on an empty page, so the threshold check keeps the count
-            // of the last page that had items.
+            // Not updated on failure, so the threshold check keeps the count of the last page
+            // that loaded.
             _lastLoadedCount = response.Value.Count;
             IsBusy = false;
             DisplayNoData = false;
