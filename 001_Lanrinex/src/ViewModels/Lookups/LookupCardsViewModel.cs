@@ -117,7 +117,7 @@ namespace Lanrinex.ViewModels.Lookups
             {
                 _navigationService.DisplayMessage(response.GetErrorMessages());
                 IsBusy = false;
-                DisplayNoData = true;
+                DisplayNoData = pageToLoad == 1;
                 return new ObservableCollection<LookupCardViewModel>();
             }
 
@@ -125,13 +125,13 @@ namespace Lanrinex.ViewModels.Lookups
             _nextPageToLoad++;
             if (response.Value.Count == 0)
             {
+                _lastLoadedCount = 0;
                 IsBusy = false;
-                DisplayNoData = true;
+                DisplayNoData = pageToLoad == 1;
                 return new ObservableCollection<LookupCardViewModel>();
             }
 
-            // Left unchanged on failure or an empty page, so the threshold check uses the last
-            // page that had items.
+            // Left unchanged on failure, so the threshold check uses the last page that loaded.
             _lastLoadedCount = response.Value.Count;
             IsBusy = false;
             DisplayNoData = false;
