@@ -57,6 +57,7 @@ namespace Lanrinex.ViewModels.Lookups
 
         private int _lastLoadedCount;
         private int _nextPageToLoad;
+        private int _loadVersion;
 
         private ObservableCollection<LookupCustomerViewModel> _CustomerViewModels;
         public ObservableCollection<LookupCustomerViewModel> CustomerViewModels
@@ -98,7 +99,7 @@ namespace Lanrinex.ViewModels.Lookups
                     return;
 
                 // Add retrieved items to customers list
-                foreach (var customer in await LoadCustomers(_nextPageToLoad, FilterText))
+                foreach (var customer in await LoadCustomers(_nextPageToLoad, FilterText) ?? new ObservableCollection<LookupCustomerViewModel>())
                     CustomerViewModels.Add(customer);
 
             }, () => (_lastLoadedCount == 20));
@@ -112,23 +113,31 @@ namespace Lanrinex.ViewModels.Lookups
 
         private async void InitializeCustomersList()
         {
+            _loadVersion++;
             _nextPageToLoad = 1;
             _lastLoadedCount = 0;
-            CustomerViewModels = await LoadCustomers(_nextPageToLoad, FilterText);
+            var customers = await LoadCustomers(_nextPageToLoad, FilterText);
+            if (customers != null)
+                CustomerViewModels = customers;
         }
         private async Task<ObservableCollection<LookupCustomerViewModel>> LoadCustomers(int pageToLoad, string filterText)
         {
+            var version = _loadVersion;
             //Indicate we are retrieving from the backend
             IsBusy = true;
 
             var customerMapper = new CustomerMapper();
             var response = await _customerService.GetCustomers(pageToLoad, filterText);
 
+            // A newer reload has started since this request; its result is dropped.
+            if (version != _loadVersion)
+                return null;
+
             if (!response.IsSuccess)
             {
                 _navigationService.DisplayMessage(response.GetErrorMessages());
                 IsBusy = false;
-                DisplayNoData = true;
+                DisplayNoData = pageToLoad == 1;
                 return new ObservableCollection<LookupCustomerViewModel>();
             }
 
@@ -136,12 +145,13 @@ namespace Lanrinex.ViewModels.Lookups
             _nextPageToLoad++;
             if (response.Value.Count == 0)
             {
+                _lastLoadedCount = 0;
                 IsBusy = false;
-                DisplayNoData = true;
+                DisplayNoData = pageToLoad == 1;
                 return new ObservableCollection<LookupCustomerViewModel>();
             }
 
-            // Left unchanged on failure or an empty page.
+            // Left unchanged on failure.
             _lastLoadedCount = response.Value.Count;
             IsBusy = false;
             DisplayNoData = false;
