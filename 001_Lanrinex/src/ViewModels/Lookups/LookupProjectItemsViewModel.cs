@@ -54,7 +54,7 @@ namespace Lanrinex.ViewModels.Lookups
         }
 
         /// <summary>
-        /// Size of the last non-empty page; a full page of 20 is what lets ThresholdReachedCommand
+        /// Size of the last loaded page; a full page of 20 is what lets ThresholdReachedCommand
         /// ask for more.
         /// </summary>
         private int _lastLoadedCount;
@@ -161,7 +161,7 @@ namespace Lanrinex.ViewModels.Lookups
 
         /// <summary>
         /// Loads one page and maps it to row view models. IsBusy stays true for the whole request.
-        /// An empty page or a failure shows the no-data state and returns an empty list, and a
+        /// An empty page or a failure returns an empty list and, on the first page, shows the no-data state, and a
         /// failure also shows the service's messages.
         /// </summary>
         private async Task<ObservableCollection<LookupProjectItemViewModel>> LoadProjectItems(int pageToLoad)
@@ -175,12 +175,10 @@ namespace Lanrinex.ViewModels.Lookups
             if (result.IsSuccess)
             {
                 _nextPageToLoad++;
+                // Updated for every page, so an empty page stops further paging.
+                _lastLoadedCount = result.Value.Count;
                 if (result.Value.Count > 0)
                 {
-                    // Only updated when the page has items, so after an empty page the count from
-                    // the earlier page is kept.
-                    _lastLoadedCount = result.Value.Count;
-
                     IsBusy = false;
                     DisplayNoData = false;
 
@@ -196,7 +194,11 @@ namespace Lanrinex.ViewModels.Lookups
                 _navigationService.DisplayMessage(result.GetErrorMessages());
             }
 
-            DisplayNoData = true;
+            if (pageToLoad == 1)
+            {
+                DisplayNoData = true;
+            }
+
             IsBusy = false;
 
             return new ObservableCollection<LookupProjectItemViewModel>();
