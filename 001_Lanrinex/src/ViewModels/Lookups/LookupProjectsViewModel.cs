@@ -61,6 +61,10 @@ namespace Lanrinex.ViewModels.Lookups
         /// every successful response.
         /// </summary>
         private int _nextPageToLoad;
+        /// <summary>
+        /// Raised on each filter or refresh; a page whose load began under an older value is dropped.
+        /// </summary>
+        private int _loadVersion;
 
         private string _filterText;
         public string FilterText
@@ -174,6 +178,7 @@ namespace Lanrinex.ViewModels.Lookups
         /// </summary>
         async Task InitializeProjectList()
         {
+            _loadVersion++;
             _nextPageToLoad = 1;
             _lastLoadedCount = 0;
 
@@ -187,16 +192,22 @@ namespace Lanrinex.ViewModels.Lookups
 
         /// <summary>
         /// Fetches one page of the current user company's projects that match filterText. An empty
-        /// page or a failure shows no data and returns an empty list, and a failure also shows the
-        /// service's messages.
+        /// page or a failure returns an empty list and, on the first page, shows no data, and a
+        /// failure also shows the service's messages.
         /// </summary>
         private async Task<ObservableCollection<LookupProjectViewModel>> LoadProjects(int pageToLoad, string filterText)
         {
             IsBusy = true;
 
             var projectMapper = new ProjectMapper();
+            var loadVersion = _loadVersion;
 
             LanrinexResponse<List<Project>> result = await _projectService.GetProjectsByMember(LanrinexHelper.GetCurrentUser().UserCompanyId, pageToLoad, filterText);
+
+            if (loadVersion != _loadVersion)
+            {
+                return new ObservableCollection<LookupProjectViewModel>();
+            }
 
             if (result.IsSuccess)
             {
@@ -221,7 +232,7 @@ namespace Lanrinex.ViewModels.Lookups
                 _navigationService.DisplayMessage(result.GetErrorMessages());
             }
 
-            DisplayNoData = true;
+            DisplayNoData = pageToLoad == 1;
             IsBusy = false;
 
             return new ObservableCollection<LookupProjectViewModel>();
