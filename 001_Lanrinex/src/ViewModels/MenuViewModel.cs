@@ -95,7 +95,10 @@ namespace Lanrinex.ViewModels
 		{
 			var userProfileMapper = new UserProfileMapper();
 			var profileResponse = await _accountService.GetUserProfileAsync();
-			UserProfile = userProfileMapper.MapModelToUserProfileViewModel(profileResponse.Value);
+			if (profileResponse != null && profileResponse.IsSuccess && profileResponse.Value != null)
+			{
+				UserProfile = userProfileMapper.MapModelToUserProfileViewModel(profileResponse.Value);
+			}
 			var company = LanrinexHelper.GetCurrentCompany();
 			CurrentCompanyName = company.Name;
 			GetNotifications();
