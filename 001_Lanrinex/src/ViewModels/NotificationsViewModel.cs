@@ -189,7 +189,7 @@ namespace Lanrinex.ViewModels
 			try
 			{
 				//we go to the server to get the notificationDetails
-				IsBusy = true;
+				MainThread.BeginInvokeOnMainThread(() => IsBusy = true);
 				var mapper = new NotificationMapper();
 
 				var result = await _notificationService.Get(notificationId);
@@ -213,7 +213,7 @@ namespace Lanrinex.ViewModels
 			}
 			finally
 			{
-				IsBusy = false;
+				MainThread.BeginInvokeOnMainThread(() => IsBusy = false);
 			}
 		}
 
