@@ -493,8 +493,12 @@ namespace Lanrinex.ViewModels
                     var taskItem = boardGroup.GroupItems.FirstOrDefault(x => x.ID == projectBoardCardId);
                     var position = boardGroup.GroupItems.IndexOf(taskItem);
 
-                    // If the card is not in this list, IndexOf returns -1 and Move throws. The
-                    // destination index is applied as sent, with no bounds check.
+                    // The move is skipped when the card is not in this list or the destination
+                    // index is outside the current count.
+                    if (position < 0 || cardDestinationIndex < 0 ||
+                        cardDestinationIndex >= boardGroup.GroupItems.Count)
+                        return;
+
                     boardGroup.GroupItems.Move(position, cardDestinationIndex);
                     boardGroup.RefreshCounter();
 
