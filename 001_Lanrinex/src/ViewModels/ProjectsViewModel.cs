@@ -94,6 +94,7 @@ namespace Lanrinex.ViewModels
 
         private int _lastLoadedCount;
         private int _nextPageToLoad;
+        private readonly System.Threading.SemaphoreSlim _reloadLock = new System.Threading.SemaphoreSlim(1, 1);
 
         void RefreshCanExecuteCommand()
         {
@@ -123,6 +124,7 @@ namespace Lanrinex.ViewModels
 
         private async Task InitializeProjectsList()
         {
+            await _reloadLock.WaitAsync();
             try
             {
                 IsBusy = true;
@@ -149,6 +151,7 @@ namespace Lanrinex.ViewModels
             finally
             {
                 IsBusy = false;
+                _reloadLock.Release();
             }
         }
 
@@ -179,10 +182,9 @@ namespace Lanrinex.ViewModels
                     _navigationService.DisplayMessage(response.GetErrorMessages());
                 }
 
-                // This is reached both when a page comes back empty and when the request fails. A
-                // later empty page therefore shows the no-data state even though earlier pages are
-                // still in the list.
-                DisplayNoData = true;
+                // This is reached both when a page comes back empty and when the request fails. The
+                // no-data state is shown only when no projects are in the list.
+                DisplayNoData = Projects.Count == 0;
 
                 return new ObservableCollection<LookupProjectViewModel>();
             }
@@ -372,6 +374,7 @@ namespace Lanrinex.ViewModels
                 foreach (LookupProjectViewModel project in nextResult)
                 {
                     Projects.Add(project);
+                    await RegisterProject(project.ID, LanrinexHelper.GetCurrentUser().Email);
                 }
             }
             finally
