@@ -23,6 +23,7 @@ namespace Lanrinex.ViewModels
         private int _lastLoadedCount = 0;
         private int _nextPageToLoad = 0;
         private ObservableCollection<TimeEntryViewModel> _timeEntries;
+        private readonly System.Threading.SemaphoreSlim _reloadLock = new System.Threading.SemaphoreSlim(1, 1);
         /// <summary>
         /// Each change re-raises CanExecuteChanged on every command, because the select and delete
         /// checks read IsBusy.
@@ -118,6 +119,7 @@ namespace Lanrinex.ViewModels
         /// </summary>
         private async System.Threading.Tasks.Task InitializeTimeEntriesList()
         {
+            await _reloadLock.WaitAsync();
             try
             {
                 IsBusy = true;
@@ -134,6 +136,7 @@ namespace Lanrinex.ViewModels
             }
             finally
             {
+                _reloadLock.Release();
                 IsBusy = false;
 
             }
@@ -155,11 +158,11 @@ namespace Lanrinex.ViewModels
                     // The counter advances on any successful call, even an empty page, so the next
                     // scroll asks for the page after it.
                     _nextPageToLoad++;
+                    // Every page updates this count, which gates ThresholdReachedCommand, so an
+                    // empty page stops further paging.
+                    _lastLoadedCount = result.Value.Count;
                     if(result.Value.Count != 0)
                     {
-                        // Only a non-empty page updates this count, which gates
-                        // ThresholdReachedCommand.
-                        _lastLoadedCount = result.Value.Count;
                         DisplayNoData = false;
                         return new ObservableCollection<TimeEntryViewModel>(result.Value.Select(i => timeEntryMapper.MapModelToViewModel(i)).ToList());
                     }
@@ -168,8 +171,9 @@ namespace Lanrinex.ViewModels
                 {
                     _navigationService.DisplayMessage(result.GetErrorMessages());
                 }
-                // Reached on a failed call or an empty page. Both cases raise the no-data flag.
-                DisplayNoData = true;
+                // Reached on a failed call or an empty page. The no-data flag is raised only when
+                // the list holds no entries.
+                DisplayNoData = this.TimeEntries.Count == 0;
                 return new ObservableCollection<TimeEntryViewModel>();
             }
             finally
