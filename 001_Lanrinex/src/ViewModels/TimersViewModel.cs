@@ -158,7 +158,7 @@ namespace Lanrinex.ViewModels
 
                 LanrinexResponse<List<TimeEntry>> response = await _timeEntryService.GetLastFromTimer();
 
-                var res = response.Value.GroupBy(x => x.WorkingDate);
+                var res = response.Value?.GroupBy(x => x.WorkingDate);
                 var result = new ObservableCollection<GroupedTimeEntryViewModel>();
                 if (response.IsSuccess)
                 {
@@ -236,7 +236,7 @@ namespace Lanrinex.ViewModels
                 var _timerMapper = new TimerMapper();
 
                 LanrinexResponse<List<Timer>> response = await _timerService.GetTimers();
-                if (response.Value.Any())
+                if (response.Value?.Any() == true)
                 {
                     CurrentTimer = _timerMapper.MapModelToViewModel(response.Value.FirstOrDefault());
                 }
@@ -281,6 +281,7 @@ namespace Lanrinex.ViewModels
                 // Adding items to the list like that in order to get 
                 // animation effect on each item insertion in the list
                 var newItems = await LoadLastCreatedTimeEntries();
+                IsBusy = true;
                 // Each group waits 10 ms before the next is added; 30 groups take at least 300 ms
                 // to appear.
                 foreach (var item in newItems)
@@ -476,7 +477,7 @@ namespace Lanrinex.ViewModels
 
         private bool CanExecuteRefreshPage()
         {
-            bool canExecute = true;
+            bool canExecute = !IsBusy;
             return canExecute;
         }
 
