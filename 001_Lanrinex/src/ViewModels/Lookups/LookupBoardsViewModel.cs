@@ -120,7 +120,7 @@ namespace Lanrinex.ViewModels.Lookups
             {
                 _navigationService.DisplayMessage(response.GetErrorMessages());
                 IsBusy = false;
-                DisplayNoData = true;
+                DisplayNoData = pageToLoad == 1;
                 return new ObservableCollection<LookupBoardViewModel>();
             }
 
@@ -128,12 +128,13 @@ namespace Lanrinex.ViewModels.Lookups
             _nextPageToLoad++;
             if (response.Value.Count == 0)
             {
+                _lastLoadedCount = 0;
                 IsBusy = false;
-                DisplayNoData = true;
+                DisplayNoData = pageToLoad == 1;
                 return new ObservableCollection<LookupBoardViewModel>();
             }
 
-            // Left unchanged on failure or an empty page.
+            // Left unchanged on failure.
             _lastLoadedCount = response.Value.Count;
             IsBusy = false;
             DisplayNoData = false;
