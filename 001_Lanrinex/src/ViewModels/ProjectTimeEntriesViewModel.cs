@@ -236,12 +236,10 @@ namespace Lanrinex.ViewModels
                     // the next page number.
                     _nextPageToLoad++;
                     _loadedOnce = true;
+                    // Every page updates this, so an empty page stops further paging.
+                    _lastLoadedCount = result.Value.Count;
                     if (result.Value.Count > 0)
                     {
-                        // Only non-empty pages update this; an empty page leaves the previous
-                        // count, which may still be 20.
-                        _lastLoadedCount = result.Value.Count;
-
                         DisplayNoData = false;
 
                         var items = new ObservableCollection<TimeEntryViewModel>(result.Value
@@ -255,7 +253,7 @@ namespace Lanrinex.ViewModels
                     _navigationService.DisplayMessage(result.GetErrorMessages());
                 }
 
-                DisplayNoData = true;
+                DisplayNoData = pageToLoad == 1;
 
                 return new ObservableCollection<TimeEntryViewModel>();
             }
