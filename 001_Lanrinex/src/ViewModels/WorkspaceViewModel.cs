@@ -175,9 +175,10 @@ namespace Lanrinex.ViewModels
                     // The page counter moves forward on every successful response, including an
                     // empty one, so the next scroll asks for the page after it.
                     _nextPageToLoad++;
+                    // Every page updates this, so an empty page stops further paging.
+                    _lastLoadedCount = response.Value.Count;
                     if (response.Value.Any())
                     {
-                        _lastLoadedCount = response.Value.Count;
                         DisplayNoData = false;
                         // The window starts the day after tomorrow because today and tomorrow have
                         // their own buckets. The same three lines are repeated in
@@ -272,9 +273,9 @@ namespace Lanrinex.ViewModels
                 }
 
                 // Reached on a failed response and on an empty page alike. Both show the no-data
-                // state and return an empty set instead of null, so callers can iterate it without
-                // checks.
-                DisplayNoData = true;
+                // state on the first page and return an empty set instead of null, so callers can
+                // iterate it without checks.
+                DisplayNoData = pageToLoad == 1;
                 return new ObservableCollection<GroupedWorkspaceCardViewModel>();
             }
             finally
