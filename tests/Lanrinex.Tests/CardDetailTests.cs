@@ -238,6 +238,25 @@ namespace Lanrinex.Tests
         });
 
         [Fact]
+        public void Back_from_sleep_the_comments_tab_lists_each_comment_once_with_those_written_meanwhile() => AppSession.Run(async session =>
+        {
+            var page = await OpenCard(session, Fonts, 3);
+            await session.Until(() => Shows(page, "Two fonts at most"), "the card's comment");
+            var comments = (CardNoteViewModel)AppSession.Find<CardCommentPage>(page).Single().BindingContext;
+
+            session.App.SendSleep();
+            session.Server.Store.Add("notes", new JObject
+            {
+                ["organization_id"] = 10, ["project_board_task_id"] = 802, ["user_company_id"] = 101,
+                ["creation_date"] = DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ssZ"), ["content"] = "<p>Lora for headings</p>", ["raw_content"] = "Lora for headings",
+            });
+            session.App.SendResume();
+
+            await session.Until(() => Shows(page, "Lora for headings"), "the comment written meanwhile");
+            Assert.Single(comments.Messages.Cast<NoteViewModel>(), note => note.Text == "Two fonts at most");
+        });
+
+        [Fact]
         public void Another_members_comment_does_not_open_for_editing() => AppSession.Run(async session =>
         {
             session.Server.Store.Add("notes", new JObject { ["organization_id"] = 10, ["project_board_task_id"] = 802, ["user_company_id"] = 101, ["content"] = "Bold headings", ["raw_content"] = "Bold headings", ["creation_date"] = "2026-12-02T10:00:00Z" });
@@ -330,6 +349,33 @@ namespace Lanrinex.Tests
             await time.DeleteTimeEntryCommand.ExecuteAsync(time.TimeEntries.Single());
             Assert.Empty(session.Server.Store["time_entries"]);
         });
+
+        [Fact]
+        public void An_earlier_days_entry_keeps_its_day_when_its_start_time_is_changed() => AppSession.Run(async session =>
+        {
+            session.Server.Store.Get("organizations", 10)["time_tracking_type"] = 1;
+            DateTime start = DateTime.Today.AddDays(-3).AddHours(9);
+            JObject entry = session.Server.Store.Add("time_entries", new JObject
+            {
+                ["organization_id"] = 10, ["member_id"] = 100, ["project_id"] = 300, ["project_board_id"] = 600, ["project_board_task_id"] = 802,
+                ["minutes"] = 60, ["billable_minutes"] = 60, ["working_date"] = start.Date.ToString("s"),
+                ["start_time"] = start.ToString("s"), ["end_time"] = start.AddHours(1).ToString("s"), ["creation_date"] = start.ToString("s"),
+            });
+            session.Start();
+            var time = (CardTimeEntryViewModel)AppSession.Find<CardTimeEntryPage>(await OpenCard(session, Fonts, 2)).Single().BindingContext;
+            await session.Until(() => time.TimeEntries.Count == 1, "the entry");
+
+            await time.SelectTimeEntryCommand.ExecuteAsync(time.TimeEntries.Single());
+            var edit = (CardEditTimeEntryViewModel)(await session.WaitFor<CardTimeEntryEditPopup>()).BindingContext;
+            await Tap(session, "09:00");
+            AppSession.Find<SfTimePicker>(await session.WaitFor<TimePickerPopup>()).Single().Time = new TimeSpan(8, 0, 0);
+            await Tap(session, Save);
+            await session.WaitFor<CardTimeEntryEditPopup>();
+            Assert.Equal(TimeSpan.FromHours(2), edit.Duration);
+            session.Tap(Save);
+
+            await Saved(session, () => (int)entry["minutes"] == 120 && (string)entry["start_time"] == start.AddHours(-1).ToString("s"), "the entry from eight");
+        }, start: false);
 
         [Fact]
         public void A_blank_subtask_description_is_refused_and_the_popup_stays_open() => AppSession.Run(async session =>

@@ -129,6 +129,35 @@ namespace Lanrinex.Tests
         });
 
         [Fact]
+        public void A_new_card_asks_for_its_list_again_once_another_project_is_picked() => AppSession.Run(async session =>
+        {
+            var workspace = await OpenWorkspace(session);
+            workspace.AddCardCommand.Execute(null);
+            var create = (CardCreateViewModel)(await session.WaitFor<CardCreatePage>()).BindingContext;
+            create.Name = "Admin page";
+            await create.DisplayProjectsCommand.ExecuteAsync();
+            var projects = (LookupProjectsViewModel)(await session.WaitFor<LookupProjectsPage>()).BindingContext;
+            await session.Until(() => projects.ProjectViewModels.Count == 2, "the projects");
+            projects.SelectProjectCommand.Execute(projects.ProjectViewModels.Single(p => p.Name == "Website Redesign"));
+            await create.DisplayBoardsCommand.ExecuteAsync();
+            var boards = (LookupBoardsViewModel)(await session.WaitFor<LookupBoardsPage>()).BindingContext;
+            await session.Until(() => boards.BoardViewModels.Count == 1, "the board");
+            boards.SelectBoardCommand.Execute(boards.BoardViewModels[0]);
+            create.DisplayBoardListsCommand.Execute(null);
+            var lists = (CardEditBoardListViewModel)(await session.WaitFor<LookupBoardListsPopup>()).BindingContext;
+            await session.Until(() => lists.BoardLists?.Count == 3, "the lists");
+            await lists.BoardListSelectedCommand.ExecuteAsync(lists.BoardLists.Single(l => l.Name == "In progress"));
+
+            await create.DisplayProjectsCommand.ExecuteAsync();
+            projects = (LookupProjectsViewModel)(await session.WaitFor<LookupProjectsPage>()).BindingContext;
+            await session.Until(() => projects.ProjectViewModels.Count == 2, "the projects");
+            projects.SelectProjectCommand.Execute(projects.ProjectViewModels.Single(p => p.Name == "Internal Tools"));
+
+            Assert.Equal(AppStrings.DefaultBoardListDDLText, create.BoardListName);
+            Assert.False(create.SaveCommand.CanExecute(null));
+        });
+
+        [Fact]
         public void An_open_card_shows_its_tabs_is_marked_done_and_not_done_and_is_deleted_once_confirmed() => AppSession.Run(async session =>
         {
             await OpenCard(session, "Choose the fonts");
@@ -197,6 +226,24 @@ namespace Lanrinex.Tests
             await lists.BoardListSelectedCommand.ExecuteAsync(lists.BoardLists.Single(l => l.Name == "In progress"));
             Assert.Equal(701, (int)stored["board_list_id"]);
             Assert.Equal("In progress", info.BoardListName);
+        });
+
+        [Fact]
+        public void A_list_move_the_server_refuses_is_told_and_the_card_keeps_its_list() => AppSession.Run(async session =>
+        {
+            await OpenCard(session, "Set up the API");
+            var info = (CardInformationViewModel)AppSession.Find<CardInformationPage>(session.Page).Single().BindingContext;
+            info.OpenLookupBoardListsPopupCommand.Execute(null);
+            var lists = (CardEditBoardListViewModel)(await session.WaitFor<LookupBoardListsPopup>()).BindingContext;
+            await session.Until(() => lists.BoardLists?.Count == 3, "the lists");
+            session.Server.Store.Get("lists", 701)["organization_id"] = 11;
+            int toasts = HostToast.Messages.Count;
+
+            await lists.BoardListSelectedCommand.ExecuteAsync(lists.BoardLists.Single(l => l.Name == "In progress"));
+
+            Assert.NotEmpty(HostToast.Messages.Skip(toasts));
+            Assert.IsType<LookupBoardListsPopup>(session.Page);
+            Assert.Equal("To do", info.BoardListName);
         });
 
         [Fact]

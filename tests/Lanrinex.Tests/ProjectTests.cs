@@ -54,6 +54,10 @@ namespace Lanrinex.Tests
             Assert.Equal(23, projects.Projects.Count);
             Assert.DoesNotContain(projects.Projects, p => p.Name == "Archived");
             Assert.Equal("Globex Corporation", projects.Projects.Single(p => p.ID == 300).CustomerName);
+            JObject onSecondPage = session.Server.Store["projects"].Single(p => (string)p["name"] == "Project 30");
+            onSecondPage["name"] = "Project 30 renamed";
+            session.Server.Store.Touch("projects", onSecondPage);
+            await session.Until(() => projects.Projects.Any(p => p.Name == "Project 30 renamed"), "the second page's project renamed live");
 
             AddProject(session, "Analytics");
             await session.Until(() => projects.Projects.FirstOrDefault()?.Name == "Analytics" && projects.Projects.Count == 20, "the list reloaded live");

@@ -76,6 +76,36 @@ namespace Lanrinex.Tests
         });
 
         [Fact]
+        public void A_card_bob_marks_done_is_marked_not_done_from_alices_open_card() => AppSession.Run(async session =>
+        {
+            await OpenCard(session, 801);
+
+            await AsBob(session, HttpMethod.Put, "project_board_tasks/801", LanrinexHelper.GetActionPayload("board_task_actions", "task_action_done", "true"));
+            await session.Until(() => session.Page.ToolbarItems.Any(t => t.Text == Resources.AppStrings.MarkAsNotDone_Action), "the card shown as done");
+            session.Tap(Resources.AppStrings.MarkAsNotDone_Action);
+
+            await session.UntilStored(store => store.Get("cards", 801)["done_date"].Type == JTokenType.Null, "the card not done");
+        });
+
+        [Fact]
+        public void A_time_entry_bob_logs_on_another_card_stays_off_the_open_cards_time_tab() => AppSession.Run(async session =>
+        {
+            string entry = "{\"time_entries\":[{\"project_id\":300,\"project_board_id\":600,\"project_board_task_id\":%CARD%,\"minutes\":30,\"working_date\":\"" + DateTime.Today.ToString("s") + "\"}]}";
+            await AsBob(session, HttpMethod.Post, "time_entries", entry.Replace("%CARD%", "801"));
+            var page = await OpenCard(session, 801);
+            page.FindByName<SfTabView>("TabView").SelectedIndex = 2;
+            var time = (CardTimeEntryViewModel)AppSession.Find<CardTimeEntryPage>(page).Single().BindingContext;
+            await session.Until(() => time.TimeEntries.Count == 1, "the time tab");
+
+            await AsBob(session, HttpMethod.Post, "time_entries", entry.Replace("%CARD%", "800"));
+            await AsBob(session, HttpMethod.Post, "time_entries", entry.Replace("%CARD%", "801"));
+
+            await session.Until(() => time.TimeEntries.Count(e => e.CardId == 801) == 2, "bob's new entry on this card");
+            await Task.Delay(300);
+            Assert.All(time.TimeEntries, e => Assert.Equal(801, e.CardId));
+        });
+
+        [Fact]
         public void A_card_bob_creates_for_alice_shows_on_her_workspace() => AppSession.Run(async session =>
         {
             var workspace = await OpenWorkspace(session);

@@ -278,6 +278,22 @@ namespace Lanrinex.Tests
         }, start: false);
 
         [Fact]
+        public void An_empty_page_after_a_full_one_ends_paging_and_keeps_the_entries_shown() => AppSession.Run(async session =>
+        {
+            for (int i = 0; i < 20; i++)
+            {
+                AddEntry(session, i, 30);
+            }
+
+            var entries = await OpenTimeEntries(session);
+            await session.Until(() => entries.TimeEntries.Count == 20 && !entries.IsBusy, "the first page");
+            await entries.ThresholdReachedCommand.ExecuteAsync();
+
+            Assert.False(entries.DisplayNoData);
+            Assert.False(entries.ThresholdReachedCommand.CanExecute());
+        }, start: false);
+
+        [Fact]
         public void Creating_a_time_entry_stores_its_date_duration_project_service_board_card_and_note() => AppSession.Run(async session =>
         {
             AddEntry(session, 0, 20);
