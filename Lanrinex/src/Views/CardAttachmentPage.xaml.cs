@@ -32,17 +32,17 @@ namespace Lanrinex.Views
         {
             // Both swipe handlers look up the same "AttachmentFrame" name, so a rename must be
             // made in both and in the markup.
-            var temp = sender as Xamarin.Forms.SwipeView;
+            var swipeView = sender as Xamarin.Forms.SwipeView;
 
-            var attachmentFrame = temp.FindByName<Frame>("AttachmentFrame");
+            var attachmentFrame = swipeView.FindByName<Frame>("AttachmentFrame");
             attachmentFrame.CornerRadius = 5;
         }
 
         private void SwipeView_SwipeEnded(object sender, SwipeEndedEventArgs e)
         {
-            var temp = sender as Xamarin.Forms.SwipeView;
+            var swipeView = sender as Xamarin.Forms.SwipeView;
 
-            var attachmentFrame = temp.FindByName<Frame>("AttachmentFrame");
+            var attachmentFrame = swipeView.FindByName<Frame>("AttachmentFrame");
             attachmentFrame.CornerRadius = 0;
         }
 

@@ -52,7 +52,7 @@ namespace Lanrinex.Views
 
 			var subtasksList = new StackLayout { Spacing = 0, Margin = new Thickness(0, 20, 0, 0) };
 			subtasksList.SetBinding(BindableLayout.ItemsSourceProperty, "Subtasks");
-			var subtaskTemplate = LoadDataTemplate();
+			var subtaskTemplate = CreateSubtaskTemplate();
 			BindableLayout.SetItemTemplate(subtasksList, subtaskTemplate);
 			subtasksBody.Children.Add(subtasksList);
 

@@ -11,7 +11,7 @@ namespace Lanrinex.Views
         /// Each row has three tap areas: the status square opens the status popup, the description
         /// opens the description popup, and the assignee column opens the member popup.
         /// </summary>
-        DataTemplate LoadDataTemplate()
+        DataTemplate CreateSubtaskTemplate()
         {
             // The factory runs once per realized row, so each row gets its own controls and tap
             // recognizers; nothing here is shared between rows.

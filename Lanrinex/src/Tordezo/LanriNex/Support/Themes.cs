@@ -24,11 +24,11 @@ public static List<ThemeSettings> GetThemes() => _themeSettings;
 /// </summary>
 public static ThemeSettings GetTheme(Theme? theme)
 {
-var xx = _themeSettings.FirstOrDefault(x => x.Theme == theme);
-if (xx is null)
-xx = _themeSettings.First(x => x.Theme == DEFAULT_THEME);
+var settings = _themeSettings.FirstOrDefault(x => x.Theme == theme);
+if (settings is null)
+settings = _themeSettings.First(x => x.Theme == DEFAULT_THEME);
 
-return xx;
+return settings;
 }
 #endregion
 }
