@@ -34,7 +34,7 @@ namespace Lanrinex.ViewModels.Cards
         private int _cardId;
         private bool _loadedOnce;
         private bool _isRefreshing;
-        private object _signalRHub;
+        private object _registeredHubProxy;
 
         #region Constructors
 
@@ -188,9 +188,9 @@ namespace Lanrinex.ViewModels.Cards
         protected override void InitializeSignalR()
         {
             var hub = SignalRClient.GetLanrinexHub(SignalRClient.HubName.Board);
-            if (hub != null && !ReferenceEquals(hub, _signalRHub))
+            if (hub != null && !ReferenceEquals(hub, _registeredHubProxy))
             {
-                _signalRHub = hub;
+                _registeredHubProxy = hub;
                 // Detects when an attachment display name changes
                 hub.On<int, int, string>("projectBoardCardAttachmentDisplayNameChanged",
                     (projectBoardCardId, attachmentId, displayName) =>
