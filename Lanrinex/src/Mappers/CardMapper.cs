@@ -216,19 +216,19 @@ namespace Lanrinex.Mappers
 
         public void MapModelToProjectTaskViewModel(Card card, ProjectTaskViewModel viewModel)
         {
-            // "today" is really two days ahead. daysUntilSunday counts days to the next Saturday,
-            // 0 if that date is a Saturday. Both are passed as the boundaries for the due-date
-            // label.
-            var today = System.DateTime.Today.AddDays(2);
-            int daysUntilSunday = ((int)System.DayOfWeek.Saturday - (int)today.DayOfWeek + 7) % 7;
-            var sunday = today.AddDays(daysUntilSunday);
+            // The "later this week" window starts two days ahead, as in the workspace.
+            // daysUntilSaturday counts days to the next Saturday, 0 if that date is a Saturday.
+            // Both are passed as the boundaries for the due-date label.
+            var firstDate = System.DateTime.Today.AddDays(2);
+            int daysUntilSaturday = ((int)System.DayOfWeek.Saturday - (int)firstDate.DayOfWeek + 7) % 7;
+            var lastDate = firstDate.AddDays(daysUntilSaturday);
             viewModel.ID = card.ID;
             viewModel.CardTitle = card.Title;
             viewModel.SequenceNumber = card.SequenceNumber;
             viewModel.Order = card.Order.GetValueOrDefault();
             viewModel.StatusId = (int)card.Status;
             viewModel.DueDate = card.DueDate;
-            viewModel.DueDateDisplay = card.DueDate.GetDateTypeTitle(today, sunday);
+            viewModel.DueDateDisplay = card.DueDate.GetDateTypeTitle(firstDate, lastDate);
         }
         public CardLabelViewModel MapModelToCardLabelsViewModel(Label label)
         {

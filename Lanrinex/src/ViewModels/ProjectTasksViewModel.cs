@@ -633,17 +633,16 @@ namespace Lanrinex.ViewModels
                     var item = boardGroup.GroupItems.First(x => x.ID == projectBoardCardId);
                     item.DueDate = plannedEndDate;
 
-                    // Despite its name, this is two days from today, not tomorrow. For example, on
-                    // a Wednesday it is Friday, and daysUntilSunday becomes 1, so until is
-                    // Saturday.
-                    var tomorrow = DateTime.Today.AddDays(2);
+                    // Two days from today, as in the workspace. For example, on a Wednesday it is
+                    // Friday, and daysUntilSaturday becomes 1, so until is Saturday.
+                    var firstDate = DateTime.Today.AddDays(2);
                     // Adding 7 before the modulo keeps the result in the range 0 to 6 even when
                     // the start day comes after Saturday in DayOfWeek order. A start day that is
                     // already Saturday gives 0.
-                    int daysUntilSunday = ((int)DayOfWeek.Saturday - (int)tomorrow.DayOfWeek + 7) % 7;
-                    DateTime until = tomorrow.AddDays(daysUntilSunday);
+                    int daysUntilSaturday = ((int)DayOfWeek.Saturday - (int)firstDate.DayOfWeek + 7) % 7;
+                    DateTime until = firstDate.AddDays(daysUntilSaturday);
 
-                    item.DueDateDisplay = FormatHelper.GetDateTypeTitle(item.DueDate, tomorrow, until);
+                    item.DueDateDisplay = FormatHelper.GetDateTypeTitle(item.DueDate, firstDate, until);
                 }
             });
         }
