@@ -969,7 +969,7 @@ namespace Lanrinex.ViewModels
                 IsBusy = true;
                 if (selectedWorkspaceCard != null)
                 {
-                    await _navigationService.NavigateToPage(TargetPage.CardEdit, true, selectedWorkspaceCard.ID, 0);
+                    await _navigationService.NavigateToPage(TargetPage.CardEdit, true, selectedWorkspaceCard.ID, CardEditSelectIndex.CardInfo);
                 }
             }
             finally

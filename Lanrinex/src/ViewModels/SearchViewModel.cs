@@ -403,7 +403,7 @@ namespace Lanrinex.ViewModels
         }
         private async Task ExecuteSelectTask(SearchTaskViewModel selectedTask)
         {
-            await _navigationService.NavigateToPage(TargetPage.CardEdit, true, selectedTask.ID, 0);
+            await _navigationService.NavigateToPage(TargetPage.CardEdit, true, selectedTask.ID, CardEditSelectIndex.CardInfo);
         }
 
         public AsyncCommand<string> SelectRecentSearchCommand

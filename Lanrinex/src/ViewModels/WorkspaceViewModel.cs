@@ -111,10 +111,10 @@ namespace Lanrinex.ViewModels
             switch (data.NotificationType)
             {
                 case NotificationCenterType.CommentMention:
-                    await _navigationService.NavigateToPage(TargetPage.CardEdit, true, data.EntityId, 3);
+                    await _navigationService.NavigateToPage(TargetPage.CardEdit, true, data.EntityId, CardEditSelectIndex.Discussion);
                     break;
                 case NotificationCenterType.AssignedToTask:
-                    await _navigationService.NavigateToPage(TargetPage.CardEdit, true, data.EntityId, 0);
+                    await _navigationService.NavigateToPage(TargetPage.CardEdit, true, data.EntityId, CardEditSelectIndex.CardInfo);
                     break;
                 default:
                     break;
@@ -424,7 +424,7 @@ namespace Lanrinex.ViewModels
                 IsBusy = true;
                 if (selectedWorkspaceCard != null)
                 {
-                    await _navigationService.NavigateToPage(TargetPage.CardEdit, true, selectedWorkspaceCard.ID, 0);
+                    await _navigationService.NavigateToPage(TargetPage.CardEdit, true, selectedWorkspaceCard.ID, CardEditSelectIndex.CardInfo);
                 }
             }
             finally

@@ -53,7 +53,7 @@ namespace Lanrinex.Views
 
                 // Mentions pass 3 to open the card on its comments tab; other notifications pass
                 // 0.
-                container.Resolve<INavigationService>().NavigateToPage(TargetPage.CardEdit, true, _action.EntityId, _action.NotificationType==NotificationCenterType.CommentMention? 3:0);
+                container.Resolve<INavigationService>().NavigateToPage(TargetPage.CardEdit, true, _action.EntityId, _action.NotificationType==NotificationCenterType.CommentMention? CardEditSelectIndex.Discussion:CardEditSelectIndex.CardInfo);
                 // Cleared so appearing again later does not repeat the navigation.
                 _action = null;
             }

@@ -40,7 +40,7 @@ namespace Lanrinex.Views
             {       
                 // Opens the card editor at page index 3 for comment-mention notifications and at
                 // page 0 for any other type. This runs on every appearance while _action is set.
-                App.GetContainer().Resolve<INavigationService>().NavigateToPage(TargetPage.CardEdit, true, _action.EntityId, _action.NotificationType == Models.NotificationCenterType.CommentMention ? 3 : 0);
+                App.GetContainer().Resolve<INavigationService>().NavigateToPage(TargetPage.CardEdit, true, _action.EntityId, _action.NotificationType == Models.NotificationCenterType.CommentMention ? Support.CardEditSelectIndex.Discussion : Support.CardEditSelectIndex.CardInfo);
             }
         }
 

@@ -87,7 +87,7 @@ namespace Lanrinex.Views
             {
                 // The two notification enums are compared by their numeric values. A comment
                 // mention passes 3 instead of 0.
-                App.GetContainer().Resolve<INavigationService>().NavigateToPage(TargetPage.CardEdit, true, _action.EntityId, (int)_action.NotificationType == (int)NotificationCenterType.CommentMention ? 3 : 0); ;
+                App.GetContainer().Resolve<INavigationService>().NavigateToPage(TargetPage.CardEdit, true, _action.EntityId, (int)_action.NotificationType == (int)NotificationCenterType.CommentMention ? Support.CardEditSelectIndex.Discussion : Support.CardEditSelectIndex.CardInfo); ;
             }
         } 
 

@@ -444,7 +444,7 @@ namespace Lanrinex.ViewModels.Cards
                 // return to the create form.
                 await Application.Current.MainPage.Navigation.PopAsync();
 
-                await _navigationService.NavigateToPage(TargetPage.CardEdit, true, this.ID, 0);
+                await _navigationService.NavigateToPage(TargetPage.CardEdit, true, this.ID, CardEditSelectIndex.CardInfo);
 
                 // The confirmation shows after the edit page has been opened.
                 _navigationService.DisplayMessage(AppStrings.ProjectBoardCardCreatedSuccessfully);
