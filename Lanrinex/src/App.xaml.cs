@@ -305,7 +305,7 @@ namespace Lanrinex
             if (LanrinexHelper.IsLogged() && LanrinexHelper.IsCompanySelected())
             {
                 IContainer container = GetContainer();
-                LanrinexResponse<System.Collections.Generic.List<Models.Company>> companyService = (LanrinexResponse<System.Collections.Generic.List<Company>>)await container.Resolve<ICompanyService>().GetCompany(cachedCompanyId);
+                LanrinexResponse<System.Collections.Generic.List<Models.Company>> companyService = await container.Resolve<ICompanyService>().GetCompany(cachedCompanyId);
 
 
                 if (companyService.IsSuccess && companyService.Value.FirstOrDefault() != null)
