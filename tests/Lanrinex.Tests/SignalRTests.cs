@@ -28,9 +28,13 @@ namespace Lanrinex.Tests
     {
         static MenuViewModel Menu => (MenuViewModel)((MasterDetailPage)((NavigationPage)Application.Current.MainPage).CurrentPage).Master.BindingContext;
 
-        static async Task<WorkspaceViewModel> OpenWorkspace(AppSession session)
+        static async Task<WorkspaceViewModel> OpenWorkspace(AppSession session, bool signIn = true)
         {
-            await session.SignIn("alice", "alice-pass");
+            if (signIn)
+            {
+                await session.SignIn("alice", "alice-pass");
+            }
+
             await session.WaitFor<TimerTabbedPage>();
             await session.Until(() => Menu.MenuItems.Any(), "the menu");
             Menu.SelectMenuCommand.Execute(Menu.MenuItems.Single(item => item.Type == MenuItemType.Workspace));
@@ -167,6 +171,23 @@ namespace Lanrinex.Tests
 
             Assert.Contains(HostToast.Messages.Skip(toasts), message => message.Contains(address));
             Assert.Contains(Cards(workspace), card => card.ID == 801);
+        }, start: false);
+
+        [Fact]
+        public void After_a_failed_live_start_the_next_page_connects_and_gets_live_changes() => AppSession.Run(async session =>
+        {
+            LiveServerDown();
+            session.Start();
+            await session.SignIn("alice", "alice-pass");
+            await session.WaitFor<TimerTabbedPage>();
+            LanrinexConfiguration.SIGNALR_URL = session.Server.BaseAddress + "signalR/";
+            var workspace = await OpenWorkspace(session, signIn: false);
+
+            await AsBob(session, HttpMethod.Post, "project_board_tasks", "{\"board_tasks\":[{\"title\":\"Logo sketches\",\"board_list_id\":700}]}");
+            int id = (int)session.Server.Store["cards"].Single(card => (string)card["title"] == "Logo sketches")["id"];
+            await AsBob(session, HttpMethod.Put, $"project_board_tasks/{id}", CardAction("task_action_manage_member", new JObject { ["member_id"] = 100, ["assign"] = true }));
+
+            await session.Until(() => Cards(workspace).Any(card => card.CardTitle == "Logo sketches"), "the new card");
         }, start: false);
 
         [Fact]
