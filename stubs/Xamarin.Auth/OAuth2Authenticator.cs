@@ -39,7 +39,6 @@ namespace Xamarin.Auth
 
     public class AuthenticatorErrorEventArgs : EventArgs
     {
-        public string Message { get; set; }
     }
 
     public class Account
