@@ -62,6 +62,17 @@ namespace Lanrinex.Tests
         static string[] Groups(WorkspaceViewModel workspace) =>
             workspace.GroupedWorkspaceCards.Select(g => g.Name + ": " + string.Join(", ", g.GroupItems.Select(c => c.CardTitle).OrderBy(t => t))).OrderBy(g => g).ToArray();
 
+        /// <summary>
+        /// Opens the new card's project lookup and picks one of alice's two projects.
+        /// </summary>
+        static async Task PickProject(AppSession session, CardCreateViewModel create, string name)
+        {
+            await create.DisplayProjectsCommand.ExecuteAsync();
+            var projects = (LookupProjectsViewModel)(await session.WaitFor<LookupProjectsPage>()).BindingContext;
+            await session.Until(() => projects.ProjectViewModels.Count == 2, "the projects");
+            projects.SelectProjectCommand.Execute(projects.ProjectViewModels.Single(p => p.Name == name));
+        }
+
         static JObject AddCard(AppSession session, string title) =>
             session.Server.Store.Add("cards", new JObject
             {
@@ -104,10 +115,7 @@ namespace Lanrinex.Tests
             var create = (CardCreateViewModel)(await session.WaitFor<CardCreatePage>()).BindingContext;
             create.Name = "Write the FAQ";
 
-            await create.DisplayProjectsCommand.ExecuteAsync();
-            var projects = (LookupProjectsViewModel)(await session.WaitFor<LookupProjectsPage>()).BindingContext;
-            await session.Until(() => projects.ProjectViewModels.Count == 2, "the projects");
-            projects.SelectProjectCommand.Execute(projects.ProjectViewModels.Single(p => p.Name == "Website Redesign"));
+            await PickProject(session, create, "Website Redesign");
             await create.DisplayBoardsCommand.ExecuteAsync();
             var boards = (LookupBoardsViewModel)(await session.WaitFor<LookupBoardsPage>()).BindingContext;
             await session.Until(() => boards.BoardViewModels.Count == 1, "the board");
@@ -135,10 +143,7 @@ namespace Lanrinex.Tests
             workspace.AddCardCommand.Execute(null);
             var create = (CardCreateViewModel)(await session.WaitFor<CardCreatePage>()).BindingContext;
             create.Name = "Admin page";
-            await create.DisplayProjectsCommand.ExecuteAsync();
-            var projects = (LookupProjectsViewModel)(await session.WaitFor<LookupProjectsPage>()).BindingContext;
-            await session.Until(() => projects.ProjectViewModels.Count == 2, "the projects");
-            projects.SelectProjectCommand.Execute(projects.ProjectViewModels.Single(p => p.Name == "Website Redesign"));
+            await PickProject(session, create, "Website Redesign");
             await create.DisplayBoardsCommand.ExecuteAsync();
             var boards = (LookupBoardsViewModel)(await session.WaitFor<LookupBoardsPage>()).BindingContext;
             await session.Until(() => boards.BoardViewModels.Count == 1, "the board");
@@ -148,10 +153,7 @@ namespace Lanrinex.Tests
             await session.Until(() => lists.BoardLists?.Count == 3, "the lists");
             await lists.BoardListSelectedCommand.ExecuteAsync(lists.BoardLists.Single(l => l.Name == "In progress"));
 
-            await create.DisplayProjectsCommand.ExecuteAsync();
-            projects = (LookupProjectsViewModel)(await session.WaitFor<LookupProjectsPage>()).BindingContext;
-            await session.Until(() => projects.ProjectViewModels.Count == 2, "the projects");
-            projects.SelectProjectCommand.Execute(projects.ProjectViewModels.Single(p => p.Name == "Internal Tools"));
+            await PickProject(session, create, "Internal Tools");
 
             Assert.Equal(AppStrings.DefaultBoardListDDLText, create.BoardListName);
             Assert.False(create.SaveCommand.CanExecute(null));
