@@ -25,6 +25,8 @@ namespace Lanrinex.Tests
         {
             Server = ApiServer.Start();
             HostPlatform.DataFolder = Path.Combine(Path.GetTempPath(), "lanrinex-tests", Guid.NewGuid().ToString("N"));
+            // A phone starts with no page or view model of an earlier test's app subscribed to the app's messages.
+            typeof(MessagingCenter).GetMethod("ClearSubscribers", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).Invoke(null, null);
             HostPlatform.Init(Server.BaseAddress);
 
             // A phone starts with no live connection: the one an earlier test's app left to its server goes first.
