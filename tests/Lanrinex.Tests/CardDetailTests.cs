@@ -363,7 +363,7 @@ namespace Lanrinex.Tests
             });
             session.Start();
             var time = (CardTimeEntryViewModel)AppSession.Find<CardTimeEntryPage>(await OpenCard(session, Fonts, 2)).Single().BindingContext;
-            await session.Until(() => time.TimeEntries.Count == 1, "the entry");
+            await session.Until(() => time.TimeEntries.Count == 1 && !time.IsBusy, "the entry");
 
             await time.SelectTimeEntryCommand.ExecuteAsync(time.TimeEntries.Single());
             var edit = (CardEditTimeEntryViewModel)(await session.WaitFor<CardTimeEntryEditPopup>()).BindingContext;
