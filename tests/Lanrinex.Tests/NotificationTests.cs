@@ -114,6 +114,24 @@ namespace Lanrinex.Tests
         });
 
         [Fact]
+        public void Scrolling_past_a_full_page_of_notifications_adds_the_next_page() => AppSession.Run(async session =>
+        {
+            for (int i = 0; i < 40; i++)
+            {
+                Notify(session, NotificationCenterType.CommentMention, 801);
+            }
+
+            NotificationsViewModel notifications = await OpenNotifications(session, 20);
+            await notifications.ThresholdReachedCommand.ExecuteAsync();
+            await notifications.ThresholdReachedCommand.ExecuteAsync();
+
+            Assert.Equal(40, notifications.Notifications.Select(n => n.ID).Distinct().Count());
+            Assert.Equal(40, notifications.Notifications.Count);
+            Assert.False(notifications.DisplayNoData);
+            Assert.False(notifications.ThresholdReachedCommand.CanExecute());
+        });
+
+        [Fact]
         public void Opening_a_notification_shows_its_card_on_the_matching_tab_and_marks_it_read() => AppSession.Run(async session =>
         {
             JObject mention = Notify(session, NotificationCenterType.CommentMention, 801);

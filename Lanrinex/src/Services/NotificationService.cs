@@ -39,8 +39,9 @@ namespace Lanrinex.Services
         /// </summary>
         /// <param name="userCompanyId">User identificator from user company table</param>
         /// <param name="markAsViewed">flag to mark as read or not</param>
+        /// <param name="page">page of 20 to fetch, or 0 for all</param>
         /// <returns>Notification List Lanrinex Response</returns>
-        public async Task<LanrinexResponse<List<Notification>>> GetNotificationsByUser(int userCompanyId, bool markAsViewed = false)
+        public async Task<LanrinexResponse<List<Notification>>> GetNotificationsByUser(int userCompanyId, bool markAsViewed = false, int page = 0)
         {
             var webHelper = new WebRequestHelper();
 
@@ -59,7 +60,8 @@ namespace Lanrinex.Services
             // With markAsViewed set, a query flag is appended, e.g.
             // "notifications/filtered?markAsViewed=true". The same request then asks the service
             // to mark the listed notifications as viewed.
-            var response = await webHelper.SendRequest(HttpMethod.Post, $"notifications/filtered" + (markAsViewed ? "?markAsViewed=true" : ""), postPayload.ToString());
+            var response = await webHelper.SendRequest(HttpMethod.Post, $"notifications/filtered" + (markAsViewed ? "?markAsViewed=true" : "")
+                + (page != 0 ? string.Format("{0}limit={1}&page={2}", markAsViewed ? "&" : "?", 20, page) : string.Empty), postPayload.ToString());
 
             // The list is read from the "notifications" property of the response body. The custom
             // message is attached for the failure case.

@@ -131,14 +131,15 @@ namespace Lanrinex.ViewModels
 				IsBusy = true;
 				var mapper = new NotificationMapper();
 
-				var response = await _notificationService.GetNotificationsByUser(LanrinexHelper.GetCurrentUser().UserCompanyId, true);
+				var response = await _notificationService.GetNotificationsByUser(LanrinexHelper.GetCurrentUser().UserCompanyId, true, pageToLoad);
 
 				if (response.IsSuccess)
 				{
 					_nextPageToLoad++;
+					// Every page updates this, so an empty page stops further paging.
+					_lastLoadedCount = response.Value.Count;
 					if (response.Value.Count > 0)
 					{
-						_lastLoadedCount = response.Value.Count;
 						DisplayNoData = false;
 						return new ObservableCollection<NotificationViewModel>(
 							response.Value.Select(i => mapper.MapModelToViewModel(i)).OrderByDescending(x=>x.CreationDate).ToList());
@@ -149,7 +150,7 @@ namespace Lanrinex.ViewModels
 				{
 					_navigationService.DisplayMessage(response.GetErrorMessages());
 				}
-				DisplayNoData = true;
+				DisplayNoData = pageToLoad == 1;
 				return new ObservableCollection<NotificationViewModel>();
 				}
 			finally

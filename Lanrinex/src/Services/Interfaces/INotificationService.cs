@@ -14,9 +14,9 @@ namespace Lanrinex.Services.Interfaces
 
         /// <summary>
         /// Pass markAsViewed as true to mark the fetched notifications as viewed on the same
-        /// request.
+        /// request. A page above 0 fetches that page of 20; 0 fetches them all.
         /// </summary>
-        Task<LanrinexResponse<List<Notification>>> GetNotificationsByUser(int userCompanyId, bool markAsViewed = false);
+        Task<LanrinexResponse<List<Notification>>> GetNotificationsByUser(int userCompanyId, bool markAsViewed = false, int page = 0);
 
         Task<LanrinexResponse<bool>> MarkAllAsRead(List<NotificationCenterType> notificationTypeFilter);
 
