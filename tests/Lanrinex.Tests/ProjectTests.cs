@@ -255,7 +255,7 @@ namespace Lanrinex.Tests
             var time = (ProjectTimeEntriesViewModel)AppSession.Find<ProjectTimeEntriesPage>(session.Page).Single().BindingContext;
             await session.Until(() => time.TimeEntries.Count == 20 && !time.IsBusy, "the first page of entries");
             Assert.Equal(new DateTime(2026, 11, 21), time.TimeEntries[0].WorkingDate);
-            await time.ThresholdReachedCommand.ExecuteAsync();
+            await Task.WhenAll(time.ThresholdReachedCommand.ExecuteAsync(), time.ThresholdReachedCommand.ExecuteAsync());
             Assert.Equal(21, time.TimeEntries.Count);
 
             var last = time.TimeEntries.Last();

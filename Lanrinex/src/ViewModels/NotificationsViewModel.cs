@@ -438,7 +438,7 @@ namespace Lanrinex.ViewModels
 			set => SetProperty(ref _thresholdReachedCommand, value);
 		}
 
-		private bool CanExecuteThresholdReached() => _lastLoadedCount == 20;
+		private bool CanExecuteThresholdReached() => _lastLoadedCount == 20 && !IsBusy;
 
 		private async Task ThresholdReached()
 		{

@@ -380,8 +380,8 @@ namespace Lanrinex.ViewModels
         private bool CanExecuteThresholdReached()
         {
             // 20 is taken as the full page size: only a full last page suggests more entries
-            // exist.
-            return _lastLoadedCount == 20;
+            // exist, and no next page is asked for while one is loading.
+            return _lastLoadedCount == 20 && !IsBusy;
         }
 
         /// <summary>

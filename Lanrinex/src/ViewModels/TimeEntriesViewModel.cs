@@ -363,12 +363,12 @@ namespace Lanrinex.ViewModels
         }
 
         /// <summary>
-        /// More pages are requested only while the last non-empty page held exactly 20 entries. A
-        /// full page of 20 allows the next fetch, while a page of 7 stops it.
+        /// More pages are requested only while the last non-empty page held exactly 20 entries and
+        /// no page is loading. A full page of 20 allows the next fetch, while a page of 7 stops it.
         /// </summary>
         private bool CanExecuteThresholdReached()
         {
-            return this._lastLoadedCount == 20;
+            return this._lastLoadedCount == 20 && !IsBusy;
         }
 
         /// <summary>
