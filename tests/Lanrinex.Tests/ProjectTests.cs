@@ -199,6 +199,22 @@ namespace Lanrinex.Tests
         });
 
         [Fact]
+        public void A_project_page_left_before_keeps_still_when_its_project_is_deleted() => AppSession.Run(async session =>
+        {
+            await OpenProject(session);
+            await session.App.MainPage.Navigation.PopAsync();
+            var projects = (ProjectsViewModel)(await session.WaitFor<ProjectsPage>()).BindingContext;
+            await projects.SelectProjectCommand.ExecuteAsync(projects.Projects.Single(p => p.ID == 301));
+            var other = (ProjectDetailViewModel)(await session.WaitFor<ProjectTabbedPage>()).BindingContext;
+            await session.Until(() => other.Name == "Internal Tools", "the other project");
+
+            session.Server.Store.Delete("projects", session.Server.Store.Get("projects", 300));
+            await session.Until(() => projects.Projects.All(p => p.ID != 300), "the deleted project off the list");
+            await Task.Delay(300);
+            Assert.Same(other, session.Page.BindingContext);
+        });
+
+        [Fact]
         public void A_regular_member_gets_no_edit_assign_or_delete_on_a_project() => AppSession.Run(async session =>
         {
             var project = await OpenProject(session, "bob");

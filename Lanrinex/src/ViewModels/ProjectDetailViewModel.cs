@@ -44,6 +44,7 @@ namespace Lanrinex.ViewModels
         private Command _tabSelectionChangedCommand;
         private RelayCommand _addTaskCommand;
         private AsyncCommand _actionSheetCommand;
+        private readonly System.Collections.Generic.List<IDisposable> _hubSubscriptions = new System.Collections.Generic.List<IDisposable>();
 
         #region Properties
 
@@ -157,10 +158,20 @@ namespace Lanrinex.ViewModels
             {
                 // Deletion comes from the company hub because the user is registered there for the
                 // whole company, not per project.
-                companyHubProxy.On<int>("projectDeleted", (projectId) => ProjectDeleted(projectId));
-                projectHubProxy.On<int, string>("projectCodeModified", (projectId, code) => ProjectCodeModified(projectId, code));
-                projectHubProxy.On<int, string>("projectColorModified", (projectId, color) => ProjectColorModified(projectId, color));
+                _hubSubscriptions.Add(companyHubProxy.On<int>("projectDeleted", (projectId) => ProjectDeleted(projectId)));
+                _hubSubscriptions.Add(projectHubProxy.On<int, string>("projectCodeModified", (projectId, code) => ProjectCodeModified(projectId, code)));
+                _hubSubscriptions.Add(projectHubProxy.On<int, string>("projectColorModified", (projectId, color) => ProjectColorModified(projectId, color)));
             }
+        }
+
+        /// <summary>
+        /// Detaches the hub handlers once the project's page is gone, so a closed page no longer
+        /// reacts to the project's events.
+        /// </summary>
+        public void StopHubSubscriptions()
+        {
+            _hubSubscriptions.ForEach(subscription => subscription.Dispose());
+            _hubSubscriptions.Clear();
         }
 
         private async Task RegisterCompany()

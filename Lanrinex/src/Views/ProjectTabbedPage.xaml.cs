@@ -103,5 +103,18 @@ namespace Lanrinex.Views
             // binding context.
             TabView.SelectedIndex = tabIndex;
         }
+
+        /// <summary>
+        /// A page popped off the navigation stack loses its parent and is not shown again, so its
+        /// view model stops following the hubs.
+        /// </summary>
+        protected override void OnParentSet()
+        {
+            base.OnParentSet();
+            if (Parent == null)
+            {
+                ((ProjectDetailViewModel)BindingContext).StopHubSubscriptions();
+            }
+        }
     }
 }
