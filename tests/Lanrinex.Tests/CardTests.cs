@@ -214,9 +214,13 @@ namespace Lanrinex.Tests
             Assert.Equal(new[] { 501, 502 }, stored["label_ids"].Values<int>());
             labels.DoneCommand.Execute(null);
 
-            PickDate(page.FindByName<DatePicker>("StartDatePicker"), new DateTime(2026, 12, 15));
+            // A phone set to French writes its dates day first; the server still gets the days picked.
+            var culture = System.Globalization.CultureInfo.CurrentCulture;
+            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("fr-FR");
+            PickDate(page.FindByName<DatePicker>("StartDatePicker"), new DateTime(2026, 12, 5));
             PickDate(page.FindByName<DatePicker>("DueDatePicker"), new DateTime(2026, 12, 31));
-            await session.UntilStored(_ => (string)stored["planned_start_date"] == "2026-12-15T00:00:00" && (string)stored["due_date"] == "2026-12-31T00:00:00", "the dates");
+            await session.UntilStored(_ => (string)stored["planned_start_date"] == "2026-12-05T00:00:00" && (string)stored["due_date"] == "2026-12-31T00:00:00", "the dates");
+            System.Globalization.CultureInfo.CurrentCulture = culture;
             await session.Until(() => info.IsStartDate && info.IsDueDate, "the dates shown");
             info.SaveStartDatePopupCommand.Execute("clear");
             info.SaveDueDatePopupCommand.Execute("clear");

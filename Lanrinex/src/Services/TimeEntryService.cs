@@ -163,7 +163,7 @@ namespace Lanrinex.Services
             {
                 return new LanrinexResponse<List<Timer>>(new MessageInfo(MessageType.Error, $"{string.Format(AppStrings.Snackbar_Cannot_Start_Message, AppStrings.Label_Module_Timer)}"));
             }
-            JArray timeEntry = new JArray(JObject.Parse("{time_entry_id:\"" + timeEntryId + "\", client_date: \"" + DateTime.Now + "\"}"));
+            JArray timeEntry = new JArray(JObject.Parse("{time_entry_id:\"" + timeEntryId + "\", client_date: \"" + DateTime.Now.ToString("s") + "\"}"));
 
             JObject credentials = new JObject
                 {

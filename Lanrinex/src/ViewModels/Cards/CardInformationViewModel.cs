@@ -585,10 +585,10 @@ namespace Lanrinex.ViewModels.Cards
             }
             if ((SelectedStartDate == null && StartDate == null) || (SelectedStartDate != null && StartDate != null && SelectedStartDate.Value == StartDate.Value)) return;
             IsBusy = true;
-            // The date goes out as its culture-dependent string form, and null is sent when there
-            // is none. Only the date the server returns is kept, so the view shows what was
-            // stored.
-            var response = await _cardService.EditPlannedStartDate(ID, SelectedStartDate?.ToString());
+            // The date goes out in the sortable ISO form, whatever the device culture, and null is
+            // sent when there is none. Only the date the server returns is kept, so the view
+            // shows what was stored.
+            var response = await _cardService.EditPlannedStartDate(ID, SelectedStartDate?.ToString("s"));
             if (response.IsSuccess)
             {
                
@@ -614,7 +614,7 @@ namespace Lanrinex.ViewModels.Cards
             }
             if ((SelectedDueDate == null && DueDate == null) || (SelectedDueDate != null && DueDate != null && SelectedDueDate.Value == DueDate.Value)) return;
             IsBusy = true;
-            var response = await _cardService.EditDueDate(ID, SelectedDueDate?.ToString());
+            var response = await _cardService.EditDueDate(ID, SelectedDueDate?.ToString("s"));
             if (response.IsSuccess)
             {
                 DueDate = response.Value.DueDate;
