@@ -146,6 +146,16 @@ namespace Lanrinex.Tests
         }, start: false);
 
         [Fact]
+        public void A_timer_running_past_an_hour_counts_all_its_minutes() => AppSession.Run(async session =>
+        {
+            AddTimer(session, 90);
+            AddEntry(session, 0, 10);
+            var timers = await OpenTimers(session);
+
+            await session.Until(() => timers.CurrentTimer?.TimerTotalMinutes == 90, "the timer's ninety minutes");
+        }, start: false);
+
+        [Fact]
         public void Starting_a_timer_takes_its_project_item_board_and_card_from_the_lookups() => AppSession.Run(async session =>
         {
             for (int i = 1; i <= 21; i++)

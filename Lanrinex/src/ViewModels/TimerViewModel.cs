@@ -82,7 +82,7 @@ namespace Lanrinex.ViewModels
                     if (timeDiff.TotalSeconds < maxLengthTimer)
                     {
                         DisplayTimeString = timeDiff.Ticks > 0 ? new DateTime(timeDiff.Ticks).ToString("HH:mm:ss") : "00:00:00";
-                        TimerTotalMinutes = timeDiff.Ticks > 0 ? timeDiff.Minutes : 0;
+                        TimerTotalMinutes = timeDiff.Ticks > 0 ? (int)timeDiff.TotalMinutes : 0;
                         DisplayTotalTimeEntriesDuration = timeDiff.Ticks > 0 ? new DateTime(timeDiff.Ticks).AddMinutes(TimeEntriesTotalMinutes).ToString("HH:mm") : "00:00:00";
                         MessagingCenter.Send(this, "TimerTick");
                         // Returning false ends the loop, so ticking stops while the app is
