@@ -35,7 +35,7 @@ namespace Lanrinex.Views
 				{
 					Order = ToolbarItemOrder.Primary,
 					Priority = 0,
-					Text = Lanrinex.Resources.AppStrings.Action_AddTimeEntry,
+					Text = Lanrinex.Resources.AppStrings.CardEdit_AttachmentUpload,
 				};
 				addAttachementItem.SetBinding(MenuItem.CommandProperty, nameof(CardEditViewModel.AddAttachementCommand));
 				addAttachementItem.SetBinding(BindableToolbarItem.IsVisibleProperty, nameof(CardEditViewModel.DisplayAddAttachement));
