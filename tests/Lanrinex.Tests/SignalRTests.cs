@@ -80,6 +80,22 @@ namespace Lanrinex.Tests
         });
 
         [Fact]
+        public void A_label_bob_takes_off_another_card_stays_on_the_open_card() => AppSession.Run(async session =>
+        {
+            var page = await OpenCard(session, 801);
+            var info = (CardInformationViewModel)AppSession.Find<CardInformationPage>(page).Single().BindingContext;
+            await session.Until(() => info.Labels.Count == 2, "the card's labels");
+
+            string label(int card, int id, bool assign) => CardAction("task_action_manage_label", new JObject { ["id"] = card, ["label_id"] = id, ["assign"] = assign });
+            await AsBob(session, HttpMethod.Put, "project_board_tasks/800", label(800, 500, true));
+            await AsBob(session, HttpMethod.Put, "project_board_tasks/800", label(800, 500, false));
+            await AsBob(session, HttpMethod.Put, "project_board_tasks/801", label(801, 501, false));
+
+            await session.Until(() => info.Labels.All(l => l.ID != 501), "the label bob took off this card");
+            Assert.Equal(new[] { 500 }, info.Labels.Select(l => l.ID));
+        });
+
+        [Fact]
         public void A_card_bob_marks_done_is_marked_not_done_from_alices_open_card() => AppSession.Run(async session =>
         {
             await OpenCard(session, 801);

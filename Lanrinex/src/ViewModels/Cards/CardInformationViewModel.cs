@@ -508,19 +508,21 @@ namespace Lanrinex.ViewModels.Cards
         }
 
         /// <summary>
-        /// This handler does not compare the card ID, so an unassign event for any card on the hub
-        /// removes a label with that ID from this view. If the label is missing, null is passed to
-        /// Labels.Remove, which changes nothing. The default 0 is passed to AssignedLabelIds.Remove
-        /// in the same case.
+        /// Only an unassign event for this card removes the label from this view. If the label is
+        /// missing, null is passed to Labels.Remove, which changes nothing. The default 0 is passed
+        /// to AssignedLabelIds.Remove in the same case.
         /// </summary>
         private void CardProjectLabelUnassigned(int id, int projectLabelId)
         {
-            MainThread.BeginInvokeOnMainThread(() =>
+            if (id == ID)
             {
-                Labels.Remove(Labels.Where(x => x.ID == projectLabelId).FirstOrDefault());
-                AssignedLabelIds.Remove(AssignedLabelIds.Where(x => x == projectLabelId).FirstOrDefault());
-                ManageLabelPlaceholderVisibility();
-            });
+                MainThread.BeginInvokeOnMainThread(() =>
+                {
+                    Labels.Remove(Labels.Where(x => x.ID == projectLabelId).FirstOrDefault());
+                    AssignedLabelIds.Remove(AssignedLabelIds.Where(x => x == projectLabelId).FirstOrDefault());
+                    ManageLabelPlaceholderVisibility();
+                });
+            }
         }
 
         /// <summary>
