@@ -207,6 +207,32 @@ namespace Lanrinex.Tests
         }, start: false);
 
         [Fact]
+        public void Signing_in_while_the_live_server_does_not_answer_keeps_the_app_responsive() => AppSession.Run(async session =>
+        {
+            LiveServerDown();
+            session.Start();
+            var silent = new TcpListener(IPAddress.Loopback, 0);
+            silent.Start();
+            var held = new List<Socket>();
+            _ = Task.Run(async () => { while (true) held.Add(await silent.AcceptSocketAsync()); });
+            LanrinexConfiguration.SIGNALR_URL = $"http://{silent.LocalEndpoint}/signalR/";
+            _ = Task.Delay(3000).ContinueWith(_ => { silent.Stop(); held.ForEach(socket => socket.Close()); });
+
+            await session.SignIn("alice", "alice-pass");
+            var watch = System.Diagnostics.Stopwatch.StartNew();
+            var longest = TimeSpan.Zero;
+            while (!(session.Page is TimerTabbedPage) && watch.Elapsed < TimeSpan.FromSeconds(15))
+            {
+                var before = watch.Elapsed;
+                await Task.Delay(20);
+                longest = watch.Elapsed - before > longest ? watch.Elapsed - before : longest;
+            }
+
+            await session.WaitFor<TimerTabbedPage>();
+            Assert.True(longest < TimeSpan.FromSeconds(1), $"The app stood still for {longest}.");
+        }, start: false);
+
+        [Fact]
         public void Back_from_sleep_the_app_connects_afresh_without_replaying_calls_of_the_old_connection() => AppSession.Run(async session =>
         {
             LiveServerDown();

@@ -234,12 +234,9 @@ namespace Lanrinex.ViewModels
                 // them.
                 LanrinexHelper.SetCurrentUserCompanyPreferences(userCompanyPreferenceResponse.Value);
 
-                // Blocks the calling thread until the hub connection finishes, so Register below
+                // Awaits the hub connection without blocking the UI thread, so Register below
                 // runs on a live connection.
-                Task.Run(async () =>
-                {
-                    await SignalRClient.Connect();
-                }).Wait();
+                await SignalRClient.Connect();
 
                 await SignalRClient.Register(SignalRClient.HubName.UserCompany, LanrinexHelper.GetCurrentUser().Email,LanrinexHelper.GetCurrentUser().UserCompanyId);
 
