@@ -65,13 +65,26 @@ namespace Lanrinex.Tests
         [Fact]
         public void Due_date_title_is_overdue_today_or_later_this_week()
         {
-            var today = DateTime.UtcNow.Date;
-            var from = today.AddDays(2);
-            var until = from.AddDays(4);
+            // On a phone whose local day is not yet, or no longer, the UTC day, today is the local day.
+            string zone = Environment.GetEnvironmentVariable("TZ");
+            Environment.SetEnvironmentVariable("TZ", DateTime.UtcNow.Hour < 12 ? "Etc/GMT+12" : "Etc/GMT-14");
+            TimeZoneInfo.ClearCachedData();
+            try
+            {
+                var today = DateTime.Today;
+                var from = today.AddDays(2);
+                var until = from.AddDays(4);
 
-            Assert.Equal(Text("DateTypeOverdue"), ((DateTime?)today.AddDays(-3)).GetDateTypeTitle(from, until));
-            Assert.Equal(Text("DateTypeToday"), ((DateTime?)today).GetDateTypeTitle(from, until));
-            Assert.Equal(Text("DateTypeLater"), ((DateTime?)from.AddDays(1)).GetDateTypeTitle(from, until));
+                Assert.Equal(Text("DateTypeOverdue"), ((DateTime?)today.AddDays(-3)).GetDateTypeTitle(from, until));
+                Assert.Equal(Text("DateTypeToday"), ((DateTime?)today).GetDateTypeTitle(from, until));
+                Assert.Equal(Text("DateTypeTomorrow"), ((DateTime?)today.AddDays(1)).GetDateTypeTitle(from, until));
+                Assert.Equal(Text("DateTypeLater"), ((DateTime?)from.AddDays(1)).GetDateTypeTitle(from, until));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("TZ", zone);
+                TimeZoneInfo.ClearCachedData();
+            }
         }
 
         static string Text(string key) =>

@@ -724,13 +724,13 @@ namespace Lanrinex.ViewModels
                     Duration = time;
                     break;
                 case (int)TargetField.Start:
-                    // The picked time is put on the entry's existing date, or today's UTC date when
-                    // none is set. ValidateSave compares only the time of day.
-                    var date = EndTime?.Date ?? StartTime?.Date ?? DateTime.UtcNow.Date;
+                    // The picked time is put on the entry's existing date, or today's local date
+                    // when none is set. ValidateSave compares only the time of day.
+                    var date = EndTime?.Date ?? StartTime?.Date ?? DateTime.Today;
                     StartTime = date.Add(time);
                     break;
                 case (int)TargetField.End:
-                    var endDate = StartTime?.Date ?? EndTime?.Date ?? DateTime.UtcNow.Date;
+                    var endDate = StartTime?.Date ?? EndTime?.Date ?? DateTime.Today;
                     EndTime = endDate.Add(time);
                     break;
                 default:

@@ -702,13 +702,13 @@ namespace Lanrinex.ViewModels
                     this.Duration = time;
                     break;
                 case TargetField.Start:
-                    // Stores the entry's existing date, or today's UTC date when none is set, plus
+                    // Stores the entry's existing date, or today's local date when none is set, plus
                     // the picked time. Validation uses only the time of day.
-                    this.StartTime = (EndTime?.Date ?? StartTime?.Date ?? DateTime.UtcNow.Date).Add(time);
+                    this.StartTime = (EndTime?.Date ?? StartTime?.Date ?? DateTime.Today).Add(time);
                     break;
                 case TargetField.End:
                     // Uses the same date base as StartTime, so the two values share a date.
-                    this.EndTime = (StartTime?.Date ?? EndTime?.Date ?? DateTime.UtcNow.Date).Add(time);
+                    this.EndTime = (StartTime?.Date ?? EndTime?.Date ?? DateTime.Today).Add(time);
                     break;
                 default:
                     break;

@@ -328,19 +328,19 @@ namespace Lanrinex.ViewModels
             if (cardDueDate != null)
             {
                 // Overdue
-                if (((DateTime) cardDueDate).Date < DateTime.UtcNow.Date)
+                if (((DateTime) cardDueDate).Date < DateTime.Today)
                 {
                     return CardDateType.Overdue;
                 }
 
                 // Today
-                if (((DateTime) cardDueDate).Date == DateTime.UtcNow.Date)
+                if (((DateTime) cardDueDate).Date == DateTime.Today)
                 {
                     return CardDateType.Today;
                 }
 
                 // Tomorrows
-                if (((DateTime) cardDueDate).Date == DateTime.UtcNow.Date.AddDays(1).Date)
+                if (((DateTime) cardDueDate).Date == DateTime.Today.AddDays(1))
                 {
                     return CardDateType.Tomorrow;
                 }
@@ -370,19 +370,19 @@ namespace Lanrinex.ViewModels
             if (cardDueDate != null)
             {
                 // Overdue
-                if (((DateTime) cardDueDate).Date < DateTime.UtcNow.Date)
+                if (((DateTime) cardDueDate).Date < DateTime.Today)
                 {
                     return "#D32F2F";
                 }
 
                 // Today
-                if (((DateTime) cardDueDate).Date == DateTime.UtcNow.Date)
+                if (((DateTime) cardDueDate).Date == DateTime.Today)
                 {
                     return "#FBC02D";
                 }
 
                 // Tomorrows
-                if (((DateTime) cardDueDate).Date == DateTime.UtcNow.Date.AddDays(1).Date)
+                if (((DateTime) cardDueDate).Date == DateTime.Today.AddDays(1))
                 {
                     return "#43A047";
                 }
