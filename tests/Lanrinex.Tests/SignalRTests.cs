@@ -135,6 +135,12 @@ namespace Lanrinex.Tests
             await AsBob(session, HttpMethod.Put, $"project_board_tasks/{id}", CardAction("task_action_manage_member", new JObject { ["member_id"] = 100, ["assign"] = true }));
 
             await session.Until(() => Cards(workspace).Any(card => card.CardTitle == "Logo sketches"), "the new card");
+
+            await AsBob(session, HttpMethod.Put, $"project_board_tasks/{id}", CardAction("task_action_manage_member", new JObject { ["member_id"] = 101, ["assign"] = true }));
+            await AsBob(session, HttpMethod.Put, "project_board_tasks/800", CardAction("task_action_manage_member", new JObject { ["member_id"] = 100, ["assign"] = true }));
+            await session.Until(() => Cards(workspace).Any(card => card.ID == 800), "the card bob gave alice next");
+            await Task.Delay(300);
+            Assert.Single(Cards(workspace), card => card.CardTitle == "Logo sketches");
         });
 
         [Fact]

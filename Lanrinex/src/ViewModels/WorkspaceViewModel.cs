@@ -894,8 +894,12 @@ namespace Lanrinex.ViewModels
                                     // This adds to GroupItems on a group that was just created. It
                                     // relies on GroupedWorkspaceCardViewModel supplying a
                                     // collection by default, unlike LoadWorkspaceCards, which
-                                    // creates one when it is null.
-                                    dateGroup.GroupItems.Add(card);
+                                    // creates one when it is null. A card already shown is not
+                                    // added again.
+                                    if (!dateGroup.GroupItems.Any(x => x.ID == card.ID))
+                                    {
+                                        dateGroup.GroupItems.Add(card);
+                                    }
                                 }
                                 else
                                 {
@@ -927,7 +931,10 @@ namespace Lanrinex.ViewModels
 
                                 if (addCard)
                                 {
-                                    projectGroup.GroupItems.Add(card);
+                                    if (!projectGroup.GroupItems.Any(x => x.ID == card.ID))
+                                    {
+                                        projectGroup.GroupItems.Add(card);
+                                    }
                                 }
                                 else
                                 {
