@@ -257,6 +257,24 @@ namespace Lanrinex.Tests
         });
 
         [Fact]
+        public void Back_from_sleep_a_card_page_left_before_whose_card_is_gone_leaves_the_open_card_alone() => AppSession.Run(async session =>
+        {
+            await OpenCard(session, "Set up the API", 0);
+            await session.App.MainPage.Navigation.PopAsync();
+            var page = await TapCard(session, Fonts, 3);
+            await session.Until(() => Shows(page, "Two fonts at most"), "the card's comment");
+
+            session.App.SendSleep();
+            session.Server.Store.Delete("cards", session.Server.Store.Get("cards", 801));
+            session.Server.Store.Add("notes", new JObject { ["organization_id"] = 10, ["project_board_task_id"] = 802, ["user_company_id"] = 101, ["content"] = "Lora", ["raw_content"] = "Lora", ["creation_date"] = "2026-12-02T10:00:00Z" });
+            session.App.SendResume();
+
+            await session.Until(() => Shows(page, "Lora"), "the comment written meanwhile");
+            await Task.Delay(300);
+            Assert.Same(page, session.Page);
+        });
+
+        [Fact]
         public void Another_members_comment_does_not_open_for_editing() => AppSession.Run(async session =>
         {
             session.Server.Store.Add("notes", new JObject { ["organization_id"] = 10, ["project_board_task_id"] = 802, ["user_company_id"] = 101, ["content"] = "Bold headings", ["raw_content"] = "Bold headings", ["creation_date"] = "2026-12-02T10:00:00Z" });

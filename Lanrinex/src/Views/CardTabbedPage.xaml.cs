@@ -130,5 +130,20 @@ namespace Lanrinex.Views
 			// bound TabSelectionChangedCommand.
 			TabView.SelectedIndex = tabIndex;
 		}
+
+		/// <summary>
+		/// A page popped off the navigation stack is not shown again, so its view model stops
+		/// answering the messages it subscribed to, such as the app's refresh on resume.
+		/// </summary>
+		protected override void OnParentSet()
+		{
+			base.OnParentSet();
+			if (Parent == null)
+			{
+				MessagingCenter.Unsubscribe<ViewModels.TimerEditViewModel, Models.Timer>(BindingContext, "TimerCreatedFromTask");
+				MessagingCenter.Unsubscribe<CardInformationViewModel>(BindingContext, "CardStatusChanged");
+				MessagingCenter.Unsubscribe<App>(BindingContext, "RefreshCardEdit");
+			}
+		}
 	}
 }
