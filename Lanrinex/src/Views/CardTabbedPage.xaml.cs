@@ -133,16 +133,14 @@ namespace Lanrinex.Views
 
 		/// <summary>
 		/// A page popped off the navigation stack is not shown again, so its view model stops
-		/// answering the messages it subscribed to, such as the app's refresh on resume.
+		/// answering the app's messages.
 		/// </summary>
 		protected override void OnParentSet()
 		{
 			base.OnParentSet();
 			if (Parent == null)
 			{
-				MessagingCenter.Unsubscribe<ViewModels.TimerEditViewModel, Models.Timer>(BindingContext, "TimerCreatedFromTask");
-				MessagingCenter.Unsubscribe<CardInformationViewModel>(BindingContext, "CardStatusChanged");
-				MessagingCenter.Unsubscribe<App>(BindingContext, "RefreshCardEdit");
+				((CardEditViewModel)BindingContext).StopMessages();
 			}
 		}
 	}

@@ -53,6 +53,17 @@ namespace Lanrinex.ViewModels.Cards
             TaskUtilities.FireAndForgetSafeAsync(InitializeCardEdit());
         }
 
+        /// <summary>
+        /// Drops the subscriptions made in the constructor once the card's page is gone, so a
+        /// closed page no longer answers the app's messages, such as the refresh on resume.
+        /// </summary>
+        public void StopMessages()
+        {
+            MessagingCenter.Unsubscribe<TimerEditViewModel, Timer>(this, "TimerCreatedFromTask");
+            MessagingCenter.Unsubscribe<CardInformationViewModel>(this, "CardStatusChanged");
+            MessagingCenter.Unsubscribe<App>(this, "RefreshCardEdit");
+        }
+
         private async Task InitializeCardEdit()
         {
             var loadCardSuccess = await LoadCard();
