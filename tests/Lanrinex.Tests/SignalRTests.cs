@@ -220,9 +220,9 @@ namespace Lanrinex.Tests
             var silent = new TcpListener(IPAddress.Loopback, 0);
             silent.Start();
             var held = new List<Socket>();
-            _ = Task.Run(async () => { while (true) held.Add(await silent.AcceptSocketAsync()); });
+            _ = Task.Run(async () => { while (true) { var socket = await silent.AcceptSocketAsync(); lock (held) held.Add(socket); } });
             LanrinexConfiguration.SIGNALR_URL = $"http://{silent.LocalEndpoint}/signalR/";
-            _ = Task.Delay(3000).ContinueWith(_ => { silent.Stop(); held.ForEach(socket => socket.Close()); });
+            _ = Task.Delay(3000).ContinueWith(_ => { silent.Stop(); lock (held) held.ForEach(socket => socket.Close()); });
 
             await session.SignIn("alice", "alice-pass");
             var watch = System.Diagnostics.Stopwatch.StartNew();
