@@ -359,9 +359,8 @@ namespace Lanrinex.ViewModels
 
         /// <summary>
         /// More pages are requested only while the last page came back full and no page is
-        /// loading. For example, 45
-        /// projects load as 20, 20 and then 5, and after the page of 5 this returns false so
-        /// scrolling stops loading.
+        /// loading. For example, 45 projects load as 20, 20 and then 5, and after the page of 5
+        /// this returns false so scrolling stops loading.
         /// </summary>
         bool CanExecuteThresholdReached() => _lastLoadedCount == 20 && !IsBusy;
 
